@@ -75,7 +75,7 @@ internal sealed class NamekeeperGui : IDisposable
             SetGameplayInputBlocked(true);
             _hud.Show();
             KeepCursor();
-            Speak(shop, EligibleItems().Count == 0 ? DialogueCue.EmptyProduct : DialogueCue.Greeting);
+            Speak(shop, EligibleItems().Count == 0 ? DialogueCue.NoEligibleItems : DialogueCue.Greeting);
         }
         catch (Exception ex)
         {
@@ -182,13 +182,13 @@ internal sealed class NamekeeperGui : IDisposable
         ResetName = !ResetName;
         // A toggle that turns reset off says the service was cancelled; one that turns it on says
         // reset only if the item actually has custom text to drop.
-        Speak(_shop, !ResetName ? DialogueCue.CancelService : NameChanged ? DialogueCue.ResetName : DialogueCue.ServiceReady);
+        Speak(_shop, !ResetName ? DialogueCue.CancelReset : NameChanged ? DialogueCue.ResetName : DialogueCue.Open);
         _hud.RefreshEditor();
     }
     internal void ToggleDescriptionReset()
     {
         ResetDescription = !ResetDescription;
-        Speak(_shop, !ResetDescription ? DialogueCue.CancelService : DescriptionChanged ? DialogueCue.ResetDescription : DialogueCue.ServiceReady);
+        Speak(_shop, !ResetDescription ? DialogueCue.CancelReset : DescriptionChanged ? DialogueCue.ResetDescription : DialogueCue.Open);
         _hud.RefreshEditor();
     }
     internal void SwitchLanguage()
@@ -246,7 +246,7 @@ internal sealed class NamekeeperGui : IDisposable
             NameDraft = ItemText.GetName(item); DescriptionDraft = ItemText.GetDescription(item); ResetName = ResetDescription = false;
             bool synced = InventoryNotifier.Notify(inv);
             Say(synced ? L.T("Personalization complete.", "Изменение выполнено.") : L.T("Personalization saved. Reopen inventory to refresh it; check the log.", "Изменение сохранено. Переоткройте инвентарь; подробности в журнале."));
-            Speak(shop, reset ? DialogueCue.ResetApplied : rename && redescribe ? DialogueCue.BothApplied : rename ? DialogueCue.NameApplied : DialogueCue.DescriptionApplied);
+            Speak(shop, reset ? DialogueCue.SuccessReset : rename && redescribe ? DialogueCue.SuccessBoth : rename ? DialogueCue.SuccessName : DialogueCue.SuccessDescription);
             if (NamekeeperPlugin.VisualEffects.Value && shop != null)
                 try { NamekeeperEffects.Play(shop.CounterPoint); }
                 catch (Exception ex) { NamekeeperPlugin.Log?.LogWarning("Purchase completed; cosmetic effect failed: " + ex); }
