@@ -1,0 +1,71 @@
+// The example host: does the part of BepInEx, Jotunn and the game that starts the plugin, runs
+// the frame loop and takes the player's actions as typed commands (see README.md).
+using System;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using Jotunn.Managers;
+using UnityEngine;
+
+namespace Namekeeper.Example
+{
+    internal static partial class Program
+    {
+        private const float FrameSeconds = 0.1f;
+        private static bool _dedicated, _client, _admin;
+
+        private static int Main(string[] args)
+        {
+            _dedicated = args.Contains("--dedicated");
+            _client = args.Contains("--client");
+            _admin = args.Contains("--admin");
+            EngineLoop.Headless = _dedicated;
+            VanillaWorld.CreatePrefabs();
+            LoadPlugin();
+            PrefabManager.InvokeOnVanillaPrefabsAvailable();
+            ZoneManager.InvokeOnVanillaLocationsAvailable();
+            if (_dedicated) NetStandIn.StartDedicated();
+            else if (_client) NetStandIn.StartClient(_admin);
+            else NetStandIn.StartHost();
+            Wait(1f);
+            string line;
+            while ((line = System.Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0) continue;
+                System.Console.WriteLine("> " + line);
+                if (line == "quit") break;
+                try { Run(line); }
+                catch (Exception ex) { System.Console.WriteLine("host: " + ex.Message); }
+            }
+            Wait(FrameSeconds);
+            return 0;
+        }
+
+        /// <summary>Adds the plugin's BaseUnityPlugin to a GameObject, as BepInEx's chainloader does.</summary>
+        private static void LoadPlugin()
+        {
+            Assembly plugin = Assembly.Load("Namekeeper");
+            Type type = plugin.GetTypes().First(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+            GameObject manager = new GameObject("BepInEx_Manager");
+            manager.AddComponent(type);
+        }
+
+        private static void Wait(float seconds)
+        {
+            for (float done = 0f; done < seconds - 0.001f; done += FrameSeconds) EngineLoop.RunFrame(FrameSeconds);
+        }
+
+        private static void Run(string line)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string rest = line.Substring(words[0].Length).Trim();
+            switch (words[0])
+            {
+                case "wait": Wait(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                case "sync": SynchronizationManager.ApplySynced(rest.Split('=')[0], rest.Substring(rest.IndexOf('=') + 1)); Wait(FrameSeconds); break;
+                default: System.Console.WriteLine("host: unknown command " + words[0]); break;
+            }
+        }
+    }
+}
