@@ -146,7 +146,7 @@ public sealed class NamekeeperPlugin : BaseUnityPlugin
         ShopWorldLocations.Dispose();
         // The GUI is disposed before unpatching, so cursor and input blocks are released while the
         // game is still patched.
-        Ui?.Dispose(); _harmony?.UnpatchSelf();
+        Ui?.Dispose(); _harmony?.UnpatchAll(Guid);
         // Instance is only cleared when it points at this plugin, so a newer plugin instance keeps
         // its reference.
         if (ReferenceEquals(Instance,this)) Instance = null;
