@@ -64,6 +64,27 @@ namespace Namekeeper.Example
             {
                 case "wait": Wait(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "sync": SynchronizationManager.ApplySynced(rest.Split('=')[0], rest.Substring(rest.IndexOf('=') + 1)); Wait(FrameSeconds); break;
+                case "goto": Goto(words, rest); break;
+                case "look": Look(words.Length > 1 ? Number(words[1]) : 10f); break;
+                case "give": Give(words[1], words.Length > 2 ? int.Parse(words[2]) : 1); break;
+                case "inventory": Inventory(); break;
+                case "drop": Drop(rest); break;
+                case "hover": Hover(); break;
+                case "use": Use(); break;
+                case "pieces": Pieces(); break;
+                case "build": Build(rest); break;
+                case "remove": Remove(rest); break;
+                case "ui": Ui(); break;
+                case "click": Click(rest); break;
+                case "type": TypeText(words[1], rest.Substring(words[1].Length).Trim()); break;
+                case "key": EngineInput.PressKey(Enum.Parse<KeyCode>(words[1], true)); Wait(FrameSeconds); break;
+                case "console": global::Console.instance.TryRunCommand(rest); Wait(FrameSeconds); break;
+                case "map": Map(); break;
+                case "hit": Hit(words[1], words.Length > 2 ? Number(words[2]) : 50f); break;
+                case "attack": Say("attack " + (Me.StartAttack(null, false) ? "started" : "refused")); Wait(FrameSeconds); break;
+                case "power": Say("guardian power " + (Me.StartGuardianPower() ? "used" : "refused")); break;
+                case "input": InputReads(); break;
+                case "language": Localization.instance.SetLanguage(rest); Wait(FrameSeconds); break;
                 default: System.Console.WriteLine("host: unknown command " + words[0]); break;
             }
         }

@@ -1,8 +1,9 @@
 // Stand-in for Unity UI's InputField (UnityEngine.UI): the text with its character limit, the
 // value-changed and end-edit events, focus (activation) and the child Text/placeholder it keeps up to
 // date. Characters arrive through TypeCharacter (UiDriver.Type); while focused, keys are read from
-// Input in LateUpdate: Backspace deletes, Enter ends a single-line edit, Escape cancels back to the
-// text the edit started with. As in Unity, focusing selects all text, so the first keystroke replaces it.
+// Input in LateUpdate: letter, digit and space keys type, Backspace deletes, Enter ends a single-line
+// edit, Escape cancels back to the text the edit started with. As in Unity, focusing selects all
+// text, so the first keystroke replaces it.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -130,6 +131,17 @@ namespace UnityEngine.UI
             else if (Input.GetKeyDown(KeyCode.Backspace)) Backspace();
             else if ((Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) && lineType == LineType.SingleLine)
                 DeactivateInputField();
+            else
+            {
+                // Letter, digit and space keys type their character (Shift for capitals), as the
+                // keyboard's text input does in Unity.
+                bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+                for (var key = KeyCode.A; key <= KeyCode.Z; key++)
+                    if (Input.GetKeyDown(key)) TypeCharacter((char)((shift ? 'A' : 'a') + (key - KeyCode.A)));
+                for (var key = KeyCode.Alpha0; key <= KeyCode.Alpha9; key++)
+                    if (Input.GetKeyDown(key)) TypeCharacter((char)('0' + (key - KeyCode.Alpha0)));
+                if (Input.GetKeyDown(KeyCode.Space)) TypeCharacter(' ');
+            }
         }
 
         private void OnDisable() => DeactivateInputField();

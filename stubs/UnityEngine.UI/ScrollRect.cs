@@ -8,7 +8,6 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         public RectTransform handleRect { get; set; }
-        public float value { get; set; }
     }
 
     public class ScrollRect : UIBehaviour
@@ -24,7 +23,6 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; } = ScrollbarVisibility.AutoHideAndExpandViewport;
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; } = ScrollbarVisibility.AutoHideAndExpandViewport;
 
         // How far the content reaches below the viewport; 0 when it fits.
@@ -43,7 +41,6 @@ namespace UnityEngine.UI
                 if (movementType == MovementType.Clamped) value = Mathf.Clamp01(value);
                 var position = content.anchoredPosition;
                 content.anchoredPosition = new Vector2(position.x, (1f - value) * Hidden);
-                if (verticalScrollbar != null) verticalScrollbar.value = value;
             }
         }
     }

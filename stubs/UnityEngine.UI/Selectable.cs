@@ -9,13 +9,8 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor;
-        public Color disabledColor;
 
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white,
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
-        };
+        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white };
     }
 
     public class Selectable : UIBehaviour

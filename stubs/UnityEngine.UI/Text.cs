@@ -49,8 +49,10 @@ namespace UnityEngine.UI
             }
         }
 
-        // The string as shown: rich-text tags are markup, not glyphs, when rich text is on.
-        private string Shown() => supportRichText ? Regex.Replace(_text, "<[^<>]*>", "") : _text;
+        // The string as shown: with rich text on, Unity's tags (b, i, size, color, material, quad) are
+        // markup, not glyphs; any other angle-bracket text stays visible.
+        internal string Shown() => supportRichText ? RichTag.Replace(_text, "") : _text;
+        private static readonly Regex RichTag = new Regex("</?(b|i|size|color|material|quad)(=[^<>]*)?>|<quad[^<>]*>");
 
         // Greedy word wrap at the given width (no wrapping when it is 0 or less); a word longer than
         // a line is broken between characters.

@@ -7,9 +7,10 @@ namespace UnityEngine.UI
 {
     public static class UiDriver
     {
-        // Each visible text, input field and button under root, in hierarchy order: "text: ...",
-        // "field: "..."" (with placeholder, read-only, focused, disabled marks) and "button: [caption]"
-        // with " (disabled)" when it cannot be clicked. Line breaks are shown as \n.
+        // Each visible text (as shown, without rich-text tags), input field and button under root, in
+        // hierarchy order: "text: ...", "field: "..."" (with placeholder, read-only, focused and
+        // disabled marks) and "button: [caption]" with " (disabled)" when it cannot be clicked.
+        // Line breaks are shown as \n.
         public static List<string> Describe(GameObject root)
         {
             var lines = new List<string>();
@@ -73,7 +74,7 @@ namespace UnityEngine.UI
                 return;
             }
             var text = o.GetComponent<Text>();
-            if (text != null && text.enabled && text.text.Length > 0) lines?.Add("text: " + Escape(text.text));
+            if (text != null && text.enabled && text.Shown().Length > 0) lines?.Add("text: " + Escape(text.Shown()));
             for (int i = 0; i < node.childCount; i++) Walk(node.GetChild(i), lines, buttons);
         }
 
@@ -91,7 +92,7 @@ namespace UnityEngine.UI
         private static string Caption(Button button)
         {
             foreach (var text in button.GetComponentsInChildren<Text>())
-                if (text.enabled) return text.text;
+                if (text.enabled) return text.Shown();
             return "";
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's math value types (UnityEngine): Vector2/3/4, Quaternion, Mathf, Color, Color32, Rect, Bounds.
+// Stand-in for Unity's math value types (UnityEngine): Vector2, Vector3, Quaternion, Mathf, Color, Color32, Rect, Bounds.
 using System;
 
 namespace UnityEngine

@@ -36,7 +36,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) _uv = uvs.ToArray(); }
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
-        public void Clear() { _vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _triangles = new int[0]; bounds = default(Bounds); }
 
         public void RecalculateBounds()
         {
@@ -88,7 +87,7 @@ namespace UnityEngine
             set { if (_materials.Length == 0) _materials = new[] { value }; else { var m = (Material[])_materials.Clone(); m[0] = value; _materials = m; } }
         }
         public Material[] sharedMaterials { get { return (Material[])_materials.Clone(); } set { _materials = (Material[])(value ?? new Material[0]).Clone(); } }
-        // Reading material(s) gives this renderer its own copies, as Unity does.
+        // Reading material gives this renderer its own copies, as Unity does.
         public Material material
         {
             get
@@ -102,15 +101,6 @@ namespace UnityEngine
             }
             set { sharedMaterial = value; }
         }
-        // World-space box around the rendered mesh.
-        public Bounds bounds
-        {
-            get
-            {
-                Mesh m = GetComponent<MeshFilter>()?.sharedMesh;
-                return m != null ? Physics.TransformBounds(transform, m.bounds) : new Bounds(transform.position, Vector3.zero);
-            }
-        }
     }
 
     public sealed class MeshRenderer : Renderer { }
@@ -119,7 +109,6 @@ namespace UnityEngine
 
     public struct LOD
     {
-        public float screenRelativeTransitionHeight;
         public Renderer[] renderers;
     }
 

@@ -76,8 +76,8 @@ namespace UnityEngine
     {
         internal Color32[] m_pixels = new Color32[0];
         internal int m_width, m_height;
-        public virtual int width { get { return m_width; } set { m_width = value; } }
-        public virtual int height { get { return m_height; } set { m_height = value; } }
+        public int width => m_width;
+        public int height => m_height;
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
@@ -174,10 +174,8 @@ namespace UnityEngine
         private static readonly List<RenderTexture> Pool = new List<RenderTexture>();
         private static RenderTexture _active;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Allocate(width, height); this.depth = depth; this.format = format; name = ""; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Allocate(width, height); this.format = format; name = ""; }
 
-        public int depth { get; private set; }
         public RenderTextureFormat format { get; private set; }
         public static RenderTexture active { get { return _active != null ? _active : null; } set { _active = value; } }
 

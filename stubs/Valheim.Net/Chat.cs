@@ -49,11 +49,4 @@ public class Chat : MonoBehaviour
     {
         m_npcTexts.RemoveAll(text => text.m_talker == talker);
     }
-
-    /// <summary>The line currently shown above a talker, or null.</summary>
-    public string GetNpcText(GameObject talker)
-    {
-        NpcText found = m_npcTexts.Find(text => text.m_talker == talker);
-        return found != null ? found.m_text : null;
-    }
 }

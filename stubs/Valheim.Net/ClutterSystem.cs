@@ -75,11 +75,4 @@ public class ClutterSystem : MonoBehaviour
         }
         foreach (Vector2i cell in drop) m_cells.Remove(cell);
     }
-
-    /// <summary>Whether grass grows in the cell at a point (false if the cell is not yet evaluated).</summary>
-    public bool HasGrass(Vector3 point)
-    {
-        Vector2i cell = new Vector2i(Mathf.RoundToInt(point.x / CellSize), Mathf.RoundToInt(point.z / CellSize));
-        return m_cells.TryGetValue(cell, out bool grass) && grass;
-    }
 }

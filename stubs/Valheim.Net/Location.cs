@@ -13,7 +13,6 @@ public class Location : MonoBehaviour
     public float m_noBuildRadiusOverride;
     public bool m_clearArea = true;
     public string m_discoverLabel = "";
-    public bool m_hasInterior;
 
     private void Awake()
     {
@@ -39,15 +38,6 @@ public class Location : MonoBehaviour
             if (location != null && location.isActiveAndEnabled && location.IsInside(point, 0f)) return location;
         }
         return null;
-    }
-
-    public static bool IsInsideLocation(Vector3 point, float distance)
-    {
-        foreach (Location location in s_allLocations)
-        {
-            if (location != null && location.isActiveAndEnabled && location.IsInside(point, distance)) return true;
-        }
-        return false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -90,6 +90,7 @@ public static class NetStandIn
     {
         ZNetScene scene = Create<ZNetScene>("_NetScene");
         ZoneSystem zoneSystem = Create<ZoneSystem>("_ZoneSystem");
+        Create<ObjectDB>("_GameMain");
         VanillaWorld.RegisterIn(scene, zoneSystem);
         Create<Console>("Console");
         if (dedicated) return;

@@ -15,7 +15,7 @@ public class TerrainModifier : MonoBehaviour
         ClearVegetation
     }
 
-    private static bool m_triggerOnPlaced;
+    private static bool m_triggerOnPlaced = false;
     private static readonly List<TerrainModifier> s_instances = new List<TerrainModifier>();
 
     public int m_sortOrder;

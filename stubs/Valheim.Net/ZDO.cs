@@ -3,7 +3,6 @@
 // a bool is stored as an int, as in the game.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 public struct ZDOID : IEquatable<ZDOID>
 {
@@ -33,32 +32,23 @@ public class ZDO
     public bool m_persistent;
     private long m_owner;
     private int m_prefab;
-    private Vector3 m_position;
-    private Quaternion m_rotation = Quaternion.identity;
     private readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
     private readonly Dictionary<string, long> m_longs = new Dictionary<string, long>();
     private readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
     private readonly Dictionary<string, string> m_strings = new Dictionary<string, string>();
-    private readonly Dictionary<string, Vector3> m_vecs = new Dictionary<string, Vector3>();
     private readonly Dictionary<string, ZDOID> m_ids = new Dictionary<string, ZDOID>();
 
-    internal ZDO(ZDOID uid, Vector3 position, int prefab, long owner)
+    internal ZDO(ZDOID uid, int prefab, long owner)
     {
         m_uid = uid;
-        m_position = position;
         m_prefab = prefab;
         m_owner = owner;
     }
 
     public int GetPrefab() { return m_prefab; }
-    public Vector3 GetPosition() { return m_position; }
-    public void SetPosition(Vector3 pos) { m_position = pos; }
-    public Quaternion GetRotation() { return m_rotation; }
-    public void SetRotation(Quaternion rot) { m_rotation = rot; }
 
     public long GetOwner() { return m_owner; }
     public void SetOwner(long uid) { m_owner = uid; }
-    public bool HasOwner() { return m_owner != 0L; }
     public bool IsOwner() { return ZNet.instance != null && m_owner == ZNet.instance.GetUID(); }
 
     public void Set(string name, int value) { m_ints[name] = value; }
@@ -66,7 +56,6 @@ public class ZDO
     public void Set(string name, float value) { m_floats[name] = value; }
     public void Set(string name, bool value) { m_ints[name] = value ? 1 : 0; }
     public void Set(string name, string value) { m_strings[name] = value; }
-    public void Set(string name, Vector3 value) { m_vecs[name] = value; }
     public void Set(string name, ZDOID value) { m_ids[name] = value; }
 
     public int GetInt(string name, int defaultValue = 0) { return m_ints.TryGetValue(name, out int v) ? v : defaultValue; }
@@ -74,7 +63,6 @@ public class ZDO
     public float GetFloat(string name, float defaultValue = 0f) { return m_floats.TryGetValue(name, out float v) ? v : defaultValue; }
     public bool GetBool(string name, bool defaultValue = false) { return m_ints.TryGetValue(name, out int v) ? v != 0 : defaultValue; }
     public string GetString(string name, string defaultValue = "") { return m_strings.TryGetValue(name, out string v) ? v : defaultValue; }
-    public Vector3 GetVec3(string name, Vector3 defaultValue) { return m_vecs.TryGetValue(name, out Vector3 v) ? v : defaultValue; }
     public ZDOID GetZDOID(string name) { return m_ids.TryGetValue(name, out ZDOID v) ? v : ZDOID.None; }
 }
 
@@ -92,10 +80,10 @@ public class ZDOMan
     public static ZDOMan instance => s_instance;
 
     /// <summary>Creates a ZDO owned by (and with an id from) the local peer.</summary>
-    public ZDO CreateNewZDO(Vector3 position, int prefabHash)
+    public ZDO CreateNewZDO(int prefabHash)
     {
         long uid = ZNet.instance != null ? ZNet.instance.GetUID() : 0L;
-        ZDO zdo = new ZDO(new ZDOID(uid, m_nextUid++), position, prefabHash, uid);
+        ZDO zdo = new ZDO(new ZDOID(uid, m_nextUid++), prefabHash, uid);
         m_objectsByID.Add(zdo.m_uid, zdo);
         return zdo;
     }
@@ -109,12 +97,5 @@ public class ZDOMan
     public void DestroyZDO(ZDO zdo)
     {
         if (zdo != null) m_objectsByID.Remove(zdo.m_uid);
-    }
-
-    internal int Count => m_objectsByID.Count;
-
-    internal static void Reset()
-    {
-        s_instance = null;
     }
 }

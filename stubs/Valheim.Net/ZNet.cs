@@ -150,11 +150,6 @@ public class ZNet : MonoBehaviour
         return null;
     }
 
-    public ZNetPeer GetPeer(long uid)
-    {
-        return m_peers.Find(peer => peer.m_uid == uid);
-    }
-
     public bool IsAdmin(string hostName)
     {
         return !string.IsNullOrEmpty(hostName) && m_adminList.Contains(hostName);

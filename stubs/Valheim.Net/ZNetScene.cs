@@ -47,11 +47,6 @@ public class ZNetScene : MonoBehaviour
         return null;
     }
 
-    public int GetPrefabHash(GameObject prefab)
-    {
-        return ZRpcArgs.StableHash(prefab.name);
-    }
-
     internal void AddInstance(ZDO zdo, ZNetView view)
     {
         m_instances[zdo] = view;
@@ -88,6 +83,4 @@ public class ZNetScene : MonoBehaviour
         }
         Object.Destroy(go);
     }
-
-    internal IEnumerable<ZNetView> Instances => m_instances.Values;
 }

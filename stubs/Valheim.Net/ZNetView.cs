@@ -13,7 +13,6 @@ public class ZNetView : MonoBehaviour
     public static bool m_forceDisableInit;
 
     public bool m_persistent;
-    public bool m_distant;
     private ZDO m_zdo;
     private readonly Dictionary<string, Action<long, ZPackage>> m_functions = new Dictionary<string, Action<long, ZPackage>>();
 
@@ -21,9 +20,8 @@ public class ZNetView : MonoBehaviour
     public void Awake()
     {
         if (m_forceDisableInit || ZDOMan.instance == null) return;
-        m_zdo = ZDOMan.instance.CreateNewZDO(transform.position, ZRpcArgs.StableHash(GetPrefabName()));
+        m_zdo = ZDOMan.instance.CreateNewZDO(ZRpcArgs.StableHash(GetPrefabName()));
         m_zdo.m_persistent = m_persistent;
-        m_zdo.SetRotation(transform.rotation);
         if (ZNetScene.instance != null) ZNetScene.instance.AddInstance(m_zdo, this);
     }
 
@@ -42,7 +40,6 @@ public class ZNetView : MonoBehaviour
     public ZDO GetZDO() { return m_zdo; }
     public bool IsValid() { return m_zdo != null && ZDOMan.instance != null && ZDOMan.instance.GetZDO(m_zdo.m_uid) == m_zdo; }
     public bool IsOwner() { return IsValid() && m_zdo.IsOwner(); }
-    public bool HasOwner() { return IsValid() && m_zdo.HasOwner(); }
 
     public void ClaimOwnership()
     {
@@ -54,35 +51,9 @@ public class ZNetView : MonoBehaviour
         m_zdo = null;
     }
 
-    public void Register(string name, Action<long> f)
-    {
-        m_functions[name] = (sender, pkg) => f(sender);
-    }
-
     public void Register<T>(string name, Action<long, T> f)
     {
         m_functions[name] = (sender, pkg) => f(sender, ZRpcArgs.Read<T>(pkg));
-    }
-
-    public void Register<T, U>(string name, Action<long, T, U> f)
-    {
-        m_functions[name] = (sender, pkg) =>
-        {
-            T a = ZRpcArgs.Read<T>(pkg);
-            U b = ZRpcArgs.Read<U>(pkg);
-            f(sender, a, b);
-        };
-    }
-
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f)
-    {
-        m_functions[name] = (sender, pkg) =>
-        {
-            T a = ZRpcArgs.Read<T>(pkg);
-            U b = ZRpcArgs.Read<U>(pkg);
-            V c = ZRpcArgs.Read<V>(pkg);
-            f(sender, a, b, c);
-        };
     }
 
     public void Unregister(string name)

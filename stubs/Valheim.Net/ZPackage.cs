@@ -110,8 +110,6 @@ public class ZPackage
     }
 
     public void SetPos(int pos) { m_stream.Position = pos; }
-    public int GetPos() { return (int)m_stream.Position; }
-    public int Size() { m_writer.Flush(); return (int)m_stream.Length; }
 }
 
 /// <summary>Writes RPC arguments into a package and reads them back by their declared type.</summary>

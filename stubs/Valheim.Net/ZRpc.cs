@@ -71,27 +71,11 @@ public class ZRpc
         m_socket = socket;
     }
 
-    public ISocket GetSocket() { return m_socket; }
     public bool IsConnected() { return m_socket != null && m_socket.IsConnected(); }
-
-    public void Register(string name, Action<ZRpc> f)
-    {
-        Add(name, (rpc, pkg) => f(rpc));
-    }
 
     public void Register<T>(string name, Action<ZRpc, T> f)
     {
         Add(name, (rpc, pkg) => f(rpc, ZRpcArgs.Read<T>(pkg)));
-    }
-
-    public void Register<T, U>(string name, Action<ZRpc, T, U> f)
-    {
-        Add(name, (rpc, pkg) =>
-        {
-            T a = ZRpcArgs.Read<T>(pkg);
-            U b = ZRpcArgs.Read<U>(pkg);
-            f(rpc, a, b);
-        });
     }
 
     public void Unregister(string name)

@@ -45,7 +45,6 @@ public class ZoneSystem : MonoBehaviour
         public Heightmap.BiomeArea m_biomeArea = Heightmap.BiomeArea.Everything;
         public int m_quantity = 1;
         public bool m_prioritized;
-        public bool m_centerFirst;
         public bool m_unique;
         public string m_group = "";
         public float m_minDistanceFromSimilar;
@@ -54,7 +53,6 @@ public class ZoneSystem : MonoBehaviour
         public float m_minDistance;
         public float m_maxDistance;
         public float m_exteriorRadius = 10f;
-        public float m_interiorRadius;
         public float m_minAltitude = -1000f;
         public float m_maxAltitude = 1000f;
         public bool m_inForest;
@@ -69,8 +67,6 @@ public class ZoneSystem : MonoBehaviour
         public bool m_iconPlaced;
         public bool m_clearArea = true;
         public bool m_randomRotation = true;
-        public bool m_slopeRotation;
-        public bool m_snapToWater;
 
         public ZoneLocation Clone()
         {
@@ -144,16 +140,6 @@ public class ZoneSystem : MonoBehaviour
     public static Vector3 GetZonePos(Vector2i id)
     {
         return new Vector3(id.x * ZoneSize, 0f, id.y * ZoneSize);
-    }
-
-    public bool IsZoneLoaded(Vector3 point)
-    {
-        return m_zones.ContainsKey(GetZone(point));
-    }
-
-    public float GetGroundHeight(Vector3 point)
-    {
-        return Heightmap.GetGroundHeight(point);
     }
 
     private void CreateZone(Vector2i id)
@@ -266,11 +252,6 @@ public class ZoneSystem : MonoBehaviour
             if (other.m_location.m_prefabName == prefabName) count++;
         }
         return count;
-    }
-
-    public ZoneLocation GetLocation(string name)
-    {
-        return m_locations.Find(location => location.m_prefabName == name);
     }
 
     public bool FindLocations(string name, ref List<LocationInstance> locations)

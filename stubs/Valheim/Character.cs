@@ -21,7 +21,6 @@ public class HitData
 
     public float m_damage;
     public Vector3 m_point;
-    public Vector3 m_dir;
     public Character m_attacker;
 
     public HitData() { }

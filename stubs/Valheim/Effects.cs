@@ -24,13 +24,6 @@ public class EffectList
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
 
-    public bool HasEffects()
-    {
-        foreach (EffectData data in m_effectPrefabs)
-            if (data != null && data.m_enabled && data.m_prefab != null) return true;
-        return false;
-    }
-
     // Spawns every enabled effect of the variant at the position; effects go away after ten
     // seconds.
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID parentZdo = default)
@@ -88,11 +81,6 @@ public class ZSFX : MonoBehaviour
         m_audioSource.volume = UnityEngine.Random.Range(m_minVol, m_maxVol);
         m_audioSource.Play();
     }
-
-    public void Stop()
-    {
-        if (m_audioSource != null) m_audioSource.Stop();
-    }
 }
 
 public class ZSyncAnimation : MonoBehaviour
@@ -107,15 +95,5 @@ public class ZSyncAnimation : MonoBehaviour
     public void SetTrigger(string name)
     {
         if (m_animator != null) m_animator.SetTrigger(name);
-    }
-
-    public void SetBool(string name, bool value)
-    {
-        if (m_animator != null) m_animator.SetBool(name, value);
-    }
-
-    public void SetFloat(string name, float value)
-    {
-        if (m_animator != null) m_animator.SetFloat(name, value);
     }
 }

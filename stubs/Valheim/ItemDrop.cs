@@ -68,16 +68,6 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             return icons[Mathf.Clamp(m_variant, 0, icons.Length - 1)];
         }
 
-        public float GetWeight() { return m_shared.m_weight * m_stack; }
-
-        public bool IsEquipable()
-        {
-            ItemType type = m_shared.m_itemType;
-            return type == ItemType.OneHandedWeapon || type == ItemType.TwoHandedWeapon || type == ItemType.Bow ||
-                type == ItemType.Shield || type == ItemType.Helmet || type == ItemType.Chest || type == ItemType.Legs ||
-                type == ItemType.Shoulder || type == ItemType.Utility || type == ItemType.Tool || type == ItemType.Torch;
-        }
-
         public string GetTooltip(int stackOverride = -1)
         {
             return GetTooltip(this, m_quality, false, m_worldLevel, stackOverride);
@@ -125,6 +115,51 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             if (m_itemData.m_dropPrefab == null) m_itemData.m_dropPrefab = VanillaWorld.GetPrefab(prefabName);
         }
         if (!s_instances.Contains(this)) s_instances.Add(this);
+        Load();
+    }
+
+    // The item's own values live in its ZDO, so every peer's copy of a dropped item shows the
+    // same stack, quality and custom data.
+    public void Save()
+    {
+        ZNetView view = GetComponent<ZNetView>();
+        if (view == null || !view.IsValid() || m_itemData == null) return;
+        ZDO zdo = view.GetZDO();
+        zdo.Set("stack", m_itemData.m_stack);
+        zdo.Set("quality", m_itemData.m_quality);
+        zdo.Set("variant", m_itemData.m_variant);
+        zdo.Set("worldLevel", m_itemData.m_worldLevel);
+        zdo.Set("durability", m_itemData.m_durability);
+        zdo.Set("crafterName", m_itemData.m_crafterName ?? "");
+        int index = 0;
+        if (m_itemData.m_customData != null)
+        {
+            foreach (KeyValuePair<string, string> pair in m_itemData.m_customData)
+            {
+                zdo.Set("data_" + index, pair.Key);
+                zdo.Set("data__" + index, pair.Value ?? "");
+                index++;
+            }
+        }
+        zdo.Set("dataCount", index);
+    }
+
+    private void Load()
+    {
+        ZNetView view = GetComponent<ZNetView>();
+        if (view == null || !view.IsValid() || m_itemData == null) return;
+        ZDO zdo = view.GetZDO();
+        int stack = zdo.GetInt("stack", 0);
+        if (stack <= 0) return;
+        m_itemData.m_stack = stack;
+        m_itemData.m_quality = zdo.GetInt("quality", 1);
+        m_itemData.m_variant = zdo.GetInt("variant", 0);
+        m_itemData.m_worldLevel = zdo.GetInt("worldLevel", 0);
+        m_itemData.m_durability = zdo.GetFloat("durability", m_itemData.m_shared.m_maxDurability);
+        m_itemData.m_crafterName = zdo.GetString("crafterName", "");
+        m_itemData.m_customData = new Dictionary<string, string>();
+        int count = zdo.GetInt("dataCount", 0);
+        for (int i = 0; i < count; i++) m_itemData.m_customData[zdo.GetString("data_" + i, "")] = zdo.GetString("data__" + i, "");
     }
 
     private void OnDestroy()
@@ -177,6 +212,7 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         if (drop == null) return null;
         drop.m_itemData = item.Clone();
         if (amount > 0) drop.m_itemData.m_stack = amount;
+        drop.Save();
         return drop;
     }
 }

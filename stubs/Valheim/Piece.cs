@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class Piece : MonoBehaviour, Hoverable
+public class Piece : MonoBehaviour
 {
     public enum PieceCategory { Misc = 0, Crafting = 1, BuildingWorkbench = 2, BuildingStonecutter = 3, Furniture = 4, All = 100 }
 
@@ -19,11 +19,6 @@ public class Piece : MonoBehaviour, Hoverable
         public int m_amountPerLevel = 1;
         public bool m_recover = true;
         public bool m_upgraderResource;
-
-        public int GetAmount(int qualityLevel)
-        {
-            return qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
-        }
     }
 
     public static readonly List<Piece> s_allPieces = new List<Piece>();
@@ -90,8 +85,6 @@ public class Piece : MonoBehaviour, Hoverable
             }
         }
     }
-
-    public string GetHoverText() { return GetHoverName(); }
 
     public string GetHoverName() { return ItemDrop.Localize(m_name); }
 }

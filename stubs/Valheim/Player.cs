@@ -96,7 +96,14 @@ public class Player : Humanoid
             if (TakeInput())
             {
                 PlayerAttackInput(dt);
-                if (m_moveDir != Vector3.zero && !m_attached)
+                // Moving gets up from a seat first.
+                if (m_moveDir != Vector3.zero && m_attached)
+                {
+                    Vector3 detach = m_attachPoint != null ? m_attachPoint.position + Vector3.up * 0.5f : transform.position;
+                    AttachStop();
+                    transform.position = detach;
+                }
+                if (m_moveDir != Vector3.zero)
                     transform.position += m_moveDir.normalized * (m_run ? 7f : 4f) * dt;
             }
             else

@@ -68,7 +68,6 @@ public class VisEquipment : MonoBehaviour
     public void SetBeardItem(int hash) { m_beardItem = hash; }
     public void SetChestItem(int hash) { m_chestItem = hash; }
     public void SetLegItem(int hash) { m_legItem = hash; }
-    public int GetModelIndex() { return m_currentModelIndex; }
 
     public void CustomUpdate(float dt, float time)
     {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class WearNTear : MonoBehaviour, Hoverable
+public class WearNTear : MonoBehaviour
 {
     public enum MaterialType { Wood = 0, Stone = 1, Iron = 2, HardWood = 3, Marble = 4, Ashstone = 5, Ancient = 6 }
 
@@ -115,12 +115,4 @@ public class WearNTear : MonoBehaviour, Hoverable
         if (ZNetScene.instance != null && m_nview != null && m_nview.IsValid()) ZNetScene.instance.Destroy(gameObject);
         else Destroy(gameObject);
     }
-
-    public string GetHoverText()
-    {
-        Piece piece = GetComponent<Piece>();
-        return piece != null ? piece.GetHoverName() : "";
-    }
-
-    public string GetHoverName() { return GetHoverText(); }
 }
