@@ -22,5 +22,14 @@ namespace Namekeeper.Tests
             host.Run("");
             Assert.Contains("NamePrice = 50", File.ReadAllText(host.ConfigPath));
         }
+
+        [Fact]
+        public void DedicatedServerLoadsHeadlessWithoutTheConsoleCommand()
+        {
+            string output = new Host().Run("console namekeeper_map", "--dedicated");
+            Assert.Contains("SelnoVan Valheim Namekeeper 0.4.8 initialized (headless=True)", output);
+            Assert.Contains("Unknown command namekeeper_map", output);
+            Assert.DoesNotContain("Error", output);
+        }
     }
 }
