@@ -41,7 +41,7 @@ namespace Namekeeper.Example
             else
             {
                 GameObject found = WorldObjects().Where(o => BaseName(o) == rest).OrderBy(o => Vector3.Distance(o.transform.position, Me.transform.position)).FirstOrDefault();
-                if (found != null) target = found.transform.position + found.transform.forward * -2f;
+                if (found != null) target = found.transform.position + found.transform.forward * 2f; // in front, where a user stands
                 else
                 {
                     var places = ZoneSystem.instance.m_locationInstances.Values.Where(l => l.m_location.m_prefabName == rest).ToList();
@@ -57,13 +57,44 @@ namespace Namekeeper.Example
 
         private static void Look(float radius)
         {
-            foreach (GameObject o in WorldObjects().Where(o => o.activeInHierarchy && o.GetComponentInChildren<Renderer>() != null
+            foreach (GameObject o in WorldObjects().Where(o => o.activeInHierarchy
+                && (o.GetComponentInChildren<Renderer>() != null || o.GetComponent<TerrainModifier>() != null || o.GetComponent<EffectArea>() != null)
                 && Vector3.Distance(o.transform.position, Me.transform.position) <= radius))
             {
-                var parts = o.GetComponents<MonoBehaviour>().Where(c => c.GetType().Namespace == null || !c.GetType().Namespace.StartsWith("UnityEngine")).Select(c => c.GetType().Name).ToList();
-                if (parts.Count == 0) continue;
-                Say(BaseName(o) + " " + Where(o.transform.position) + ": " + string.Join(", ", parts));
+                var parts = GameParts(o);
+                Transform owner = o.transform.parent;
+                MeshFilter dome = o.GetComponent<ForceField>() != null ? o.GetComponent<MeshFilter>() : null;
+                if (dome != null && dome.sharedMesh != null) parts.Add("radius " + (dome.sharedMesh.bounds.extents.x * o.transform.lossyScale.x).ToString("0.#", CultureInfo.InvariantCulture) + " m");
+                if (parts.Count > 0) Say(BaseName(o) + " " + Where(o.transform.position) + ": " + string.Join(", ", parts));
+                else if (owner != null && GameParts(owner.gameObject).Count > 0)
+                {
+                    string held = Holds(o.transform);
+                    Say(BaseName(o) + " " + Where(o.transform.position) + ": part of " + BaseName(owner.gameObject) + (held.Length > 0 ? "; " + held : ""));
+                }
             }
+        }
+
+        private static List<string> GameParts(GameObject o) =>
+            o.GetComponents<MonoBehaviour>().Where(c => c.GetType().Namespace == null || !c.GetType().Namespace.StartsWith("UnityEngine")).Select(c => c.GetType().Name).ToList();
+
+        /// <summary>What a part (decor of a listed object) holds two levels down: behaviours, looping sounds and the copies of vanilla things.</summary>
+        private static string Holds(Transform part)
+        {
+            var held = part.GetComponentsInChildren<Transform>(false).Where(t => t != part && (t.parent == part || t.parent.parent == part)).SelectMany(t =>
+                GameParts(t.gameObject).Select(p => t.name + " " + p)
+                    .Concat(t.GetComponents<AudioSource>().Where(a => a.loop && a.isPlaying && a.clip != null).Select(a => t.name + " looping " + a.clip.name))
+                    .Concat(t.name.StartsWith("Native") ? new[] { t.name } : new string[0]));
+            return string.Join(", ", held.GroupBy(h => h).Select(g => g.Key + (g.Count() > 1 ? " (" + g.Count() + ")" : "")));
+        }
+
+        private static void Spawn(string name)
+        {
+            GameObject prefab = PrefabManager.Instance.GetPrefab(name) ?? throw new InvalidOperationException("no prefab " + name);
+            Vector3 spot = Me.transform.position + Me.transform.forward * 2f;
+            Heightmap.GetHeight(spot, out spot.y);
+            UnityEngine.Object.Instantiate(prefab, spot, Quaternion.identity);
+            Say("spawned " + name + " at " + Where(spot));
+            Wait(FrameSeconds);
         }
 
         private static GameObject ItemPrefab(string name) =>
@@ -164,7 +195,7 @@ namespace Namekeeper.Example
 
         private static void Map()
         {
-            foreach (Minimap.PinData pin in Minimap.instance.m_pins)
+            foreach (Minimap.PinData pin in Minimap.instance.m_pins.Where(p => !Minimap.instance.m_locationPins.ContainsValue(p)))
                 Say("pin " + Text(pin.m_name) + " " + pin.m_type + " at " + Where(pin.m_pos));
             foreach (var icon in Minimap.instance.m_locationPins)
                 Say("location icon " + (icon.Value.m_icon != null ? icon.Value.m_icon.name : "none") + " at " + Where(icon.Key));
@@ -173,7 +204,7 @@ namespace Namekeeper.Example
         private static void Hit(string name, float damage)
         {
             var targets = UnityEngine.Object.FindObjectsOfType<Character>().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<WearNTear>());
-            Component target = Nearest(targets.Where(c => BaseName(c.gameObject) == name)) ?? throw new InvalidOperationException("no " + name);
+            Component target = (name == "Player" ? Me : Nearest(targets.Where(c => BaseName(c.gameObject) == name))) ?? throw new InvalidOperationException("no " + name);
             Func<float> health = target is Character c ? c.GetHealth : ((WearNTear)target).GetHealth;
             float before = health();
             if (target is Character character) character.Damage(new HitData(damage));
@@ -182,17 +213,28 @@ namespace Namekeeper.Example
             Say(name + " health " + before + " -> " + (target != null ? health() : 0f));
         }
 
-        /// <summary>Holds Use, Attack, a key, the mouse button and the scroll wheel for a frame and reads them as gameplay does.</summary>
+        /// <summary>Holds Use, Attack, a key, the mouse button and the scroll wheel, reads them as gameplay does in the
+        /// current frame (before the next one runs, so a read right after a window closes falls in that frame), then
+        /// keeps them held for one frame of gameplay.</summary>
         private static void InputReads()
         {
             EngineInput.SetKey(KeyCode.E, true);
             EngineInput.SetKey(KeyCode.Mouse0, true);
             EngineInput.SetScroll(1f);
-            Wait(FrameSeconds);
+            // Whether the camera takes the mouse: its capture update run from a free cursor, which is then put back.
+            CursorLockMode lockState = Cursor.lockState;
+            bool visible = Cursor.visible;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
+            GameCamera.instance.UpdateMouseCapture();
+            bool captures = Cursor.lockState == CursorLockMode.Locked;
+            Cursor.lockState = lockState;
+            Cursor.visible = visible;
             Say("Use " + ZInput.GetButton("Use") + ", Attack " + ZInput.GetButton("Attack") + ", key E " + ZInput.GetKey(KeyCode.E)
                 + ", mouse 0 " + ZInput.GetMouseButton(0) + ", scroll " + ZInput.GetMouseScrollWheel()
                 + ", Player.TakeInput " + Me.TakeInput() + ", PlayerController.TakeInput " + Me.GetComponent<PlayerController>().TakeInput()
-                + ", camera captures mouse " + GameCamera.instance.m_mouseCapture + ", cursor " + Cursor.lockState + (Cursor.visible ? " visible" : " hidden"));
+                + ", camera captures mouse " + captures + ", cursor " + Cursor.lockState + (Cursor.visible ? " visible" : " hidden"));
+            Wait(FrameSeconds);
             EngineInput.SetKey(KeyCode.E, false);
             EngineInput.SetKey(KeyCode.Mouse0, false);
             EngineInput.SetScroll(0f);

@@ -80,6 +80,7 @@ namespace Namekeeper.Example
                 case "key": EngineInput.PressKey(Enum.Parse<KeyCode>(words[1], true)); Wait(FrameSeconds); break;
                 case "console": global::Console.instance.TryRunCommand(rest); Wait(FrameSeconds); break;
                 case "map": Map(); break;
+                case "spawn": Spawn(rest); break;
                 case "hit": Hit(words[1], words.Length > 2 ? Number(words[2]) : 50f); break;
                 case "attack": Say("attack " + (Me.StartAttack(null, false) ? "started" : "refused")); Wait(FrameSeconds); break;
                 case "power": Say("guardian power " + (Me.StartGuardianPower() ? "used" : "refused")); break;

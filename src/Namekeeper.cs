@@ -9,7 +9,7 @@ namespace SelnoVan.ValheimNamekeeper
     internal sealed class WorkshopDoor:MonoBehaviour,Hoverable,Interactable
     {
         private const string StateKey="sn_namekeeper_door_open",RpcName="SN_NamekeeperDoor";
-        private ZNetView _view;private EffectList _openEffects,_closeEffects;private int _visualState=-1;private float _nextRegister;private bool _registered;
+        private ZNetView _view;[SerializeField] private EffectList _openEffects,_closeEffects;private int _visualState=-1;private float _nextRegister;private bool _registered;
         internal void Initialize(Door nativeDoor){_openEffects=ReadEffects(OpenEffectsField,nativeDoor);_closeEffects=ReadEffects(CloseEffectsField,nativeDoor);_view=GetComponentInParent<ZNetView>();}
         private static readonly System.Reflection.FieldInfo OpenEffectsField=typeof(Door).GetField("m_openEffects",System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic);
         private static readonly System.Reflection.FieldInfo CloseEffectsField=typeof(Door).GetField("m_closeEffects",System.Reflection.BindingFlags.Instance|System.Reflection.BindingFlags.NonPublic);

@@ -14,8 +14,8 @@ namespace Jotunn.Managers
         private const int UiLayer = 5;
         private static GUIManager _instance;
         private static GameObject _guiRoot, _customGuiBack;
-        // Number of open BlockInput(true) requests; read by reflection (the plugin) and through
-        // InputBlocked (the game's input stand-ins).
+        // Number of open BlockInput(true) requests; read by reflection (the plugin). The game's input
+        // stand-ins do not read it: holding gameplay back is the plugin's own patches' work.
         private static int InputBlockRequests;
 
         public static GUIManager Instance => _instance ??= new GUIManager();
@@ -38,9 +38,6 @@ namespace Jotunn.Managers
             if (state) InputBlockRequests++;
             else if (InputBlockRequests > 0) InputBlockRequests--;
         }
-
-        // While any block request is open, the game treats its input as taken by a window.
-        internal static bool InputBlocked => InputBlockRequests > 0;
 
         public Font AveriaSerif { get; } = new Font("AveriaSerifLibre-Regular");
         public Font AveriaSerifBold { get; } = new Font("AveriaSerifLibre-Bold");

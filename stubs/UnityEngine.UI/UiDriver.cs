@@ -9,7 +9,8 @@ namespace UnityEngine.UI
     {
         // Each visible text (as shown, without rich-text tags), input field and button under root, in
         // hierarchy order: "text: ...", "field: "..."" (with placeholder, read-only, focused and
-        // disabled marks) and "button: [caption]" with " (disabled)" when it cannot be clicked.
+        // disabled marks), "button: [caption]" with its icon and " (disabled)" when it cannot be
+        // clicked, and "image: sprite" for a shown decorative image (no raycast target, no children).
         // Line breaks are shown as \n.
         public static List<string> Describe(GameObject root)
         {
@@ -69,12 +70,14 @@ namespace UnityEngine.UI
             var button = o.GetComponent<Button>();
             if (button != null && button.enabled)
             {
-                lines?.Add("button: [" + Escape(Caption(button)) + "]" + (button.IsInteractable() ? "" : " (disabled)"));
+                lines?.Add("button: [" + Escape(Caption(button)) + "]" + Icon(o, button.targetGraphic) + (button.IsInteractable() ? "" : " (disabled)"));
                 buttons?.Add(button);
                 return;
             }
             var text = o.GetComponent<Text>();
             if (text != null && text.enabled && text.Shown().Length > 0) lines?.Add("text: " + Escape(text.Shown()));
+            var image = o.GetComponent<Image>();
+            if (node.childCount == 0 && image != null && image.enabled && image.sprite != null && !image.raycastTarget) lines?.Add("image: " + image.sprite.name);
             for (int i = 0; i < node.childCount; i++) Walk(node.GetChild(i), lines, buttons);
         }
 
@@ -86,6 +89,14 @@ namespace UnityEngine.UI
             if (field.isFocused) line += " (focused)";
             if (!field.IsInteractable()) line += " (disabled)";
             return line;
+        }
+
+        // " (icon NAME)" for the first shown image inside a button other than its own background.
+        private static string Icon(GameObject o, Graphic background)
+        {
+            foreach (var image in o.GetComponentsInChildren<Image>())
+                if (image != background && image.enabled && image.sprite != null) return " (icon " + image.sprite.name + ")";
+            return "";
         }
 
         // A button's caption is the first visible Text under it.

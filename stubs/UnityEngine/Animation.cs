@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animator and RuntimeAnimatorController (UnityEngine): parameters and the current state are kept; no clips play.
+// Stand-in for Unity's Animator and RuntimeAnimatorController (UnityEngine): parameters and the current state are kept; no clips play;
+// a crossfade into a state is printed as "[animation] <state> on <object>".
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -61,6 +62,9 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled) return;
             _currentState = hash;
+            // Nothing is drawn, so a crossfade into a known state is printed as sounds are.
+            string state = runtimeAnimatorController?.m_states.Find(p => StringToHash(p) == hash);
+            if (state != null) System.Console.Out.WriteLine("[animation] " + state.Substring(state.LastIndexOf('.') + 1) + " on " + gameObject.name);
         }
 
         // As in Unity, parameters are only taken while the Animator is active and enabled.
@@ -75,7 +79,14 @@ namespace UnityEngine
         public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetBool(string name, bool value) { if (isActiveAndEnabled) _bools[name] = value; }
         public bool GetBool(string name) => _bools.TryGetValue(name, out bool v) && v;
-        public void SetTrigger(string name) { if (isActiveAndEnabled) _triggers.Add(name); }
+        // A trigger fires the transition into the controller's state of that name (as the world's controllers are
+        // built); a trigger with no such state waits, as an unconsumed trigger does.
+        public void SetTrigger(string name)
+        {
+            if (!isActiveAndEnabled) return;
+            string state = runtimeAnimatorController?.m_states.Find(p => string.Equals(p.Substring(p.LastIndexOf('.') + 1), name, StringComparison.OrdinalIgnoreCase));
+            if (state != null) Go(StringToHash(state)); else _triggers.Add(name);
+        }
 
         // A copy starts from fresh parameters, and (re)activation rebinds to defaults, as Unity does.
         internal override void OnCloned(Component source) => ResetParameters();

@@ -36,7 +36,7 @@ namespace UnityEngine
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public AudioRolloffMode rolloffMode { get; set; }
-        public bool isPlaying => _playing && (loop || Time.time < _playingUntil) || Time.time < _oneShotUntil;
+        public bool isPlaying => isActiveAndEnabled && (_playing && (loop || Time.time < _playingUntil) || Time.time < _oneShotUntil);
         private float _oneShotUntil = float.NegativeInfinity;
 
         public void Play()
@@ -61,11 +61,12 @@ namespace UnityEngine
             System.Console.Out.Flush();
         }
 
-        // A source that plays on awake starts when its object becomes active.
+        // A source that plays on awake starts when it becomes active and enabled, and stops when it no longer is.
         internal override void OnActivated()
         {
-            if (playOnAwake && clip != null && !_playing) Play();
+            if (playOnAwake && clip != null) Play();
         }
+        internal override void OnDeactivated() => Stop();
     }
 }
 

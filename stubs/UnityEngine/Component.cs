@@ -31,8 +31,9 @@ namespace UnityEngine
 
         // Engine components fix up their own deep state after Instantiate copied their fields.
         internal virtual void OnCloned(Component source) { }
-        // Engine components react when their object becomes active (play on awake).
+        // Engine components react when they become active and enabled (play on awake) or stop being so.
         internal virtual void OnActivated() { }
+        internal virtual void OnDeactivated() { }
     }
 
     public class Behaviour : Component
@@ -46,7 +47,12 @@ namespace UnityEngine
             {
                 if (m_enabled == value) return;
                 m_enabled = value;
-                if (this is MonoBehaviour mb && IsAlive(this)) World.EnabledChanged(mb);
+                if (!IsAlive(this)) return;
+                if (this is MonoBehaviour mb) World.EnabledChanged(mb);
+                else if (m_gameObject.activeInHierarchy)
+                {
+                    if (value) OnActivated(); else OnDeactivated();
+                }
             }
         }
         public bool isActiveAndEnabled => m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's ParticleSystem (with its main/emission/shape modules) and Light (UnityEngine):
-// emitted particles are counted with their lifetimes against Time.time (steady emission is not simulated); lights hold their values.
+// emitted particles are counted with their lifetimes against Time.time (steady emission is not simulated) and each
+// Emit burst is printed as "[particles] <count> at <object>"; lights hold their values.
 using System;
 using System.Collections.Generic;
 
@@ -95,6 +96,8 @@ namespace UnityEngine
         {
             int room = Math.Max(0, _main.maxParticles - particleCount);
             for (int i = 0; i < Math.Min(count, room); i++) _deaths.Add(Time.time + _main.startLifetime.constant);
+            // Nothing is drawn, so a burst is printed as sounds are.
+            if (Math.Min(count, room) > 0) System.Console.Out.WriteLine("[particles] " + Math.Min(count, room) + " at " + gameObject.name);
         }
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
@@ -111,10 +114,12 @@ namespace UnityEngine
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
+        // As in Unity, a system plays on awake when activated and stops (cleared) when deactivated.
         internal override void OnActivated()
         {
             if (_main.playOnAwake && !_playing) Play(false);
         }
+        internal override void OnDeactivated() => Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
         internal override void OnCloned(Component source)
         {
             var s = (ParticleSystem)source;

@@ -15,8 +15,19 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicMaterial sharedMaterial { get; set; }
         internal abstract Bounds LocalBounds { get; }
-        // Axis-aligned world box around the collider's shape (zero size at the object when disabled or inactive, as Unity reports).
-        public Bounds bounds => _enabled && gameObject.activeInHierarchy ? Physics.TransformBounds(transform, LocalBounds) : new Bounds(Vector3.zero, Vector3.zero);
+        // Axis-aligned world box around the collider's shape; empty when disabled or inactive, as Unity reports.
+        public Bounds bounds => _enabled && gameObject.activeInHierarchy ? TransformBounds(transform, LocalBounds) : new Bounds(Vector3.zero, Vector3.zero);
+
+        private static Bounds TransformBounds(Transform t, Bounds local)
+        {
+            Vector3 c = local.center, e = local.extents;
+            var result = new Bounds(t.TransformPoint(c), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                result.Encapsulate(t.TransformPoint(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            }
+            return result;
+        }
     }
 
     public sealed class BoxCollider : Collider
@@ -61,20 +72,6 @@ namespace UnityEngine
     public sealed class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-    }
-
-    internal static class Physics
-    {
-        internal static Bounds TransformBounds(Transform t, Bounds local)
-        {
-            Vector3 c = local.center, e = local.extents;
-            var result = new Bounds(t.TransformPoint(c), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-            {
-                result.Encapsulate(t.TransformPoint(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-            }
-            return result;
-        }
     }
 
     public struct LayerMask

@@ -100,7 +100,7 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject go, bool active)
         {
-            if (active) Activate(go.transform); else Deactivate(go.transform);
+            if (active) Activate(go.transform); else Deactivate(go.transform, true);
         }
         private static void Activate(Transform t)
         {
@@ -109,19 +109,21 @@ namespace UnityEngine
             foreach (Component c in go.m_components.ToArray())
             {
                 if (c is MonoBehaviour) WakeComponent(c);
-                else if (!c.m_destroyed) c.OnActivated();
+                else if (!c.m_destroyed && (!(c is Behaviour b) || b.m_enabled)) c.OnActivated();
             }
             foreach (Transform child in t.m_children.ToArray()) Activate(child);
         }
-        private static void Deactivate(Transform t)
+        // The root may just have been switched off itself; below it, objects already off stay untouched.
+        private static void Deactivate(Transform t, bool root)
         {
             GameObject go = t.gameObject;
-            if (go.m_destroyed || !go.m_activeSelf) return;
+            if (go.m_destroyed || !root && !go.m_activeSelf) return;
             foreach (Component c in go.m_components.ToArray())
             {
-                if (c is MonoBehaviour mb && mb.m_onEnabled) { mb.m_onEnabled = false; Send(mb, OnDisable); }
+                if (c is MonoBehaviour mb) { if (mb.m_onEnabled) { mb.m_onEnabled = false; Send(mb, OnDisable); } }
+                else if (!c.m_destroyed && (!(c is Behaviour b) || b.m_enabled)) c.OnDeactivated();
             }
-            foreach (Transform child in t.m_children.ToArray()) Deactivate(child);
+            foreach (Transform child in t.m_children.ToArray()) Deactivate(child, false);
         }
 
         internal static void EnabledChanged(MonoBehaviour mb)

@@ -168,6 +168,8 @@ public class ZNet : MonoBehaviour
         peer.m_rpc.Register<ZPackage>(PeerInfoRpc, RPC_PeerInfo);
         if (!m_isServer)
         {
+            // Jotunn's hook on new connections: the client takes the server's synced config.
+            Jotunn.Managers.SynchronizationManager.ListenOn(peer.m_rpc);
             // The client introduces itself; the server answers with its own info.
             ZPackage info = new ZPackage();
             info.Write(m_uid);
@@ -195,6 +197,7 @@ public class ZNet : MonoBehaviour
             reply.Write(IsAdmin(peer.m_socket.GetHostName()));
             reply.Write(m_netTime);
             rpc.Invoke(PeerInfoRpc, reply);
+            Jotunn.Managers.SynchronizationManager.SendTo(rpc);
             Debug.Log("ZNet: peer " + peer.m_playerName + " (" + peer.m_socket.GetHostName() + ") connected");
         }
         else

@@ -249,6 +249,11 @@ public class Player : Humanoid
             Message(MessageHud.MessageType.Center, "A mystical force in this area stops you from building");
             return null;
         }
+        if (piece.m_noClipping && ClipsPlacedPiece(piece, position, rotation))
+        {
+            Message(MessageHud.MessageType.Center, "Invalid placement");
+            return null;
+        }
         if (!HaveRequirements(piece))
         {
             Message(MessageHud.MessageType.Center, "Missing requirements for " + name);
@@ -263,10 +268,39 @@ public class Player : Humanoid
         return placed;
     }
 
+    // The ghost's clipping test: the prefab's solid colliders, put at the placement and shrunk 0.2 m on each side,
+    // against the colliders of pieces already placed.
+    private static bool ClipsPlacedPiece(Piece piece, Vector3 position, Quaternion rotation)
+    {
+        Transform root = piece.transform;
+        foreach (Collider own in piece.GetComponentsInChildren<Collider>(true))
+        {
+            bool active = own.enabled && !own.isTrigger;
+            for (Transform t = own.transform; active && t != root; t = t.parent) active = t.gameObject.activeSelf;
+            if (!active) continue;
+            Bounds local = own.LocalBounds;
+            Vector3 c = local.center, e = local.extents;
+            Bounds box = new Bounds(position + rotation * root.InverseTransformPoint(own.transform.TransformPoint(c)), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                box.Encapsulate(position + rotation * root.InverseTransformPoint(own.transform.TransformPoint(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z))));
+            Vector3 min = box.min + Vector3.one * 0.2f, max = box.max - Vector3.one * 0.2f;
+            foreach (Piece placed in Piece.s_allPieces)
+            {
+                foreach (Collider other in placed.GetComponentsInChildren<Collider>())
+                {
+                    if (!other.enabled || other.isTrigger) continue;
+                    Bounds b = other.bounds;
+                    if (b.size != Vector3.zero && b.min.x < max.x && b.max.x > min.x && b.min.y < max.y && b.max.y > min.y && b.min.z < max.z && b.max.z > min.z) return true;
+                }
+            }
+        }
+        return false;
+    }
+
     // Deconstructs a placed piece: its recoverable resources drop where it stood.
     public bool RemovePiece(Piece piece)
     {
-        if (piece == null || !piece.m_canBeRemoved || !piece.IsPlacedByPlayer())
+        if (piece == null || !piece.m_canBeRemoved)
         {
             Message(MessageHud.MessageType.Center, "This can not be removed");
             return false;
