@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Namekeeper.Tests
 {
+    [Collection("Stand-in world")] // these share the stand-in engine's statics in this process
     public class ConfigSyncTests
     {
         private const string ShopPiece = "Namekeeper's Shop [SN_NamekeeperShop]: ";

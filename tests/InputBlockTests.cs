@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Namekeeper.Tests
 {
+    [Collection("Stand-in world")] // these share the stand-in engine's statics in this process
     public class InputBlockTests
     {
         private const string Held = "Use True, Attack True, key E True, mouse 0 True, scroll 1, Player.TakeInput True, PlayerController.TakeInput True, camera captures mouse True";

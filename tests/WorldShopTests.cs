@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Namekeeper.Tests
 {
+    [Collection("Stand-in world")] // these share the stand-in engine's statics in this process
     public class WorldShopTests
     {
         private static string Between(string text, string from, string to)
