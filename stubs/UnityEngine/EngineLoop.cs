@@ -37,7 +37,6 @@ namespace UnityEngine
         {
             Held.Add(key); Down.Add(key); Pulses.Add(key);
         }
-        public static void SetMouseButton(int button, bool held) => SetKey(KeyCode.Mouse0 + button, held);
         // Scroll delta, read until the end of the next frame.
         public static void SetScroll(float delta) => Scroll = delta;
 

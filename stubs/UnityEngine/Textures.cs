@@ -121,13 +121,6 @@ namespace UnityEngine
             if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable, the texture memory can not be accessed from scripts.");
         }
         public Color32[] GetPixels32() { Readable(); return (Color32[])m_pixels.Clone(); }
-        public Color[] GetPixels()
-        {
-            Readable();
-            var result = new Color[m_pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = m_pixels[i];
-            return result;
-        }
         public void SetPixels32(Color32[] colors)
         {
             Readable();

@@ -18,7 +18,6 @@ public class TerrainModifier : MonoBehaviour
     private static bool m_triggerOnPlaced = false;
     private static readonly List<TerrainModifier> s_instances = new List<TerrainModifier>();
 
-    public int m_sortOrder;
     public bool m_square = true;
     public bool m_level;
     public float m_levelRadius = 2f;

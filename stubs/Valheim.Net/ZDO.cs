@@ -17,7 +17,6 @@ public struct ZDOID : IEquatable<ZDOID>
     public long UserID { get; }
     public uint ID { get; }
 
-    public bool IsNone() { return UserID == 0L && ID == 0U; }
     public bool Equals(ZDOID other) { return UserID == other.UserID && ID == other.ID; }
     public override bool Equals(object obj) { return obj is ZDOID other && Equals(other); }
     public override int GetHashCode() { return HashCode.Combine(UserID, ID); }

@@ -34,7 +34,6 @@ public static class ZInput
     };
 
     /// <summary>The button names with a binding, for the host's input listing.</summary>
-    public static IEnumerable<string> ButtonNames => s_buttons.Keys;
 
     public static bool GetButton(string name)
     {

@@ -6,17 +6,9 @@ using UnityEngine;
 
 public class HitData
 {
-    public enum DamageModifier { Normal = 0, Resistant = 1, Weak = 2, Immune = 3, Ignore = 4, VeryResistant = 5, VeryWeak = 6 }
-
     [System.Serializable]
     public struct DamageModifiers
     {
-        public DamageModifier m_blunt;
-        public DamageModifier m_slash;
-        public DamageModifier m_pierce;
-        public DamageModifier m_chop;
-        public DamageModifier m_pickaxe;
-        public DamageModifier m_fire;
     }
 
     public float m_damage;
@@ -80,7 +72,6 @@ public class Character : MonoBehaviour, Hoverable
 
     public virtual bool IsPlayer() { return false; }
 
-    public float GetMaxHealth() { return m_health; }
 
     public float GetHealth()
     {

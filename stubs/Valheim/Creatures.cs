@@ -8,7 +8,6 @@ public class Trader : MonoBehaviour, Hoverable, Interactable
 {
     public string m_name = "Trader";
     public float m_dialogHeight = 1.5f;
-    public float m_standRange = 15f;
     public float m_greetRange = 5f;
     public float m_byeRange = 5f;
     public float m_hideDialogDelay = 5f;
@@ -71,7 +70,6 @@ public class Trader : MonoBehaviour, Hoverable, Interactable
 
 public class Tameable : MonoBehaviour, Interactable
 {
-    public float m_tamingTime = 1800f;
     public EffectList m_petEffect = new EffectList();
     public EffectList m_tamedEffect = new EffectList();
     private ZNetView m_nview;
@@ -84,13 +82,6 @@ public class Tameable : MonoBehaviour, Interactable
     public bool IsTamed()
     {
         return m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetBool("tamed", false);
-    }
-
-    public void Tame()
-    {
-        if (m_nview == null || !m_nview.IsValid() || IsTamed()) return;
-        m_nview.GetZDO().Set("tamed", true);
-        m_tamedEffect.Create(transform.position, transform.rotation);
     }
 
     // Only a tamed creature can be petted.
@@ -108,6 +99,4 @@ public class Tameable : MonoBehaviour, Interactable
 
 public class BaseAI : MonoBehaviour
 {
-    public float m_viewRange = 30f;
-    public float m_hearRange = 20f;
 }

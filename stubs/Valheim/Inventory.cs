@@ -29,7 +29,6 @@ public class Inventory
         return count;
     }
 
-    public bool HaveItem(string name) { return CountItems(name) > 0; }
 
     public int NrOfItems() { return m_inventory.Count; }
 
@@ -118,11 +117,6 @@ public class Inventory
             if (item.m_stack <= 0) m_inventory.Remove(item);
         }
         Changed();
-    }
-
-    public ItemDrop.ItemData GetItem(string name)
-    {
-        return m_inventory.Find(i => i != null && i.m_shared != null && i.m_shared.m_name == name);
     }
 
     private void Changed()

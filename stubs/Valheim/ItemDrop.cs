@@ -33,7 +33,6 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
             public int m_maxStackSize = 1;
             public int m_maxQuality = 1;
             public float m_weight = 1f;
-            public int m_value;
             public bool m_useDurability;
             public float m_maxDurability = 100f;
             public bool m_teleportable = true;
@@ -47,8 +46,6 @@ public class ItemDrop : MonoBehaviour, Hoverable, Interactable
         public int m_variant;
         public int m_worldLevel;
         public float m_durability = 100f;
-        public bool m_equipped;
-        public long m_crafterID;
         public string m_crafterName = "";
         public Dictionary<string, string> m_customData = new Dictionary<string, string>();
         public GameObject m_dropPrefab;

@@ -62,7 +62,6 @@ public class Piece : MonoBehaviour
         return m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetLong("creator", 0L) : m_localCreator;
     }
 
-    public bool IsPlacedByPlayer() { return GetCreator() != 0L; }
 
     // Drops the recoverable resources of the recipe where the piece stands.
     public void DropResources()

@@ -28,7 +28,6 @@ public class Player : Humanoid
 
     public override bool IsPlayer() { return true; }
 
-    public string GetPlayerName() { return m_playerName; }
 
     public long GetPlayerID() { return m_playerID; }
 

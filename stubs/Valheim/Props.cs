@@ -5,7 +5,6 @@ using UnityEngine;
 
 public class ForceField : MonoBehaviour
 {
-    public float m_radius = 12f;
 }
 
 public class Chair : MonoBehaviour, Hoverable, Interactable

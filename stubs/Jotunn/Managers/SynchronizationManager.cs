@@ -112,12 +112,6 @@ namespace Jotunn.Managers
             Raise(true, guids.Distinct());
         }
 
-        /// <summary>Host-facing: raises OnConfigurationSynchronized for every plugin with synced entries.</summary>
-        public static void InvokeOnConfigurationSynchronized(bool initial)
-        {
-            Raise(initial, SyncedFiles.Select(f => f.Owner?.GUID));
-        }
-
         private static void Raise(bool initial, IEnumerable<string> guids)
         {
             var args = new ConfigurationSynchronizationEventArgs { InitialSynchronization = initial };
