@@ -53,13 +53,20 @@ public static partial class VanillaWorld
         field.AddComponent<ForceField>();
     }
 
-    private static void CreatePlayer()
+    // A networked creature prefab on the "character" layer with a rigidbody and its capsule.
+    private static GameObject CharacterBody(string name, Vector3 center, float height, int direction)
     {
-        GameObject prefab = NewPrefab("Player", true);
+        GameObject prefab = NewPrefab(name, true);
         int layer = LayerMask.NameToLayer("character");
         prefab.layer = layer >= 0 ? layer : 0;
         prefab.AddComponent<Rigidbody>();
-        Capsule(prefab, new Vector3(0f, 0.9f, 0f), 0.35f, 1.8f, 1);
+        Capsule(prefab, center, 0.35f, height, direction);
+        return prefab;
+    }
+
+    private static void CreatePlayer()
+    {
+        GameObject prefab = CharacterBody("Player", new Vector3(0f, 0.9f, 0f), 1.8f, 1);
         Player player = prefab.AddComponent<Player>();
         player.m_name = "$player";
         player.m_health = 25f;
@@ -89,11 +96,7 @@ public static partial class VanillaWorld
 
     private static void CreateBoar()
     {
-        GameObject prefab = NewPrefab("Boar", true);
-        int layer = LayerMask.NameToLayer("character");
-        prefab.layer = layer >= 0 ? layer : 0;
-        prefab.AddComponent<Rigidbody>();
-        Capsule(prefab, new Vector3(0f, 0.45f, 0f), 0.35f, 1.2f, 2);
+        GameObject prefab = CharacterBody("Boar", new Vector3(0f, 0.45f, 0f), 1.2f, 2);
         Character character = prefab.AddComponent<Character>();
         character.m_name = "$enemy_boar";
         character.m_health = 10f;
