@@ -152,14 +152,33 @@ namespace Namekeeper.Example
             }
         }
 
-        private static void Build(string name)
+        private static void Build(string rest)
         {
+            string[] words = rest.Split(" on ", 2, StringSplitOptions.TrimEntries);
+            string name = words[0];
             Piece piece = Me.GetBuildPieces().FirstOrDefault(p => p.gameObject.name == name) ?? throw new InvalidOperationException("no piece " + name);
-            Vector3 spot = Me.transform.position + Me.transform.forward * 4f;
+            Vector3 spot = words.Length == 2 ? Snapped(piece, words[1]) : Me.transform.position + Me.transform.forward * 4f;
             GameObject placed = Me.PlacePiece(piece, spot, Me.transform.rotation);
-            Say(placed != null ? "built " + name + " at " + Where(spot) : "host: " + name + " was not built");
+            Say(placed != null ? "built " + name + " at " + Where(spot) + (spot.y != 0f ? " " + spot.y.ToString("0.0#", CultureInfo.InvariantCulture) + " m up" : "") : "host: " + name + " was not built");
             Wait(FrameSeconds);
         }
+
+        /// <summary>Aims at the top of the nearest placed TARGET and snaps as the game's placement does: the new piece's
+        /// snap point nearest to the aimed point goes onto the nearest snap point of the placed pieces.</summary>
+        private static Vector3 Snapped(Piece piece, string target)
+        {
+            Piece aimed = Nearest(Piece.s_allPieces.Where(p => BaseName(p.gameObject) == target)) ?? throw new InvalidOperationException("no " + target + " placed");
+            Vector3 point = aimed.transform.position;
+            point.y = aimed.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).Select(c => c.bounds.max.y).DefaultIfEmpty(point.y).Max();
+            Vector3 own = SnapPoints(piece).Select(t => point + Me.transform.rotation * piece.transform.InverseTransformPoint(t.position))
+                .OrderBy(p => Vector3.Distance(p, point)).DefaultIfEmpty(point).First();
+            Vector3 onto = Piece.s_allPieces.SelectMany(SnapPoints).Select(t => t.position)
+                .OrderBy(p => Vector3.Distance(p, own)).DefaultIfEmpty(own).First();
+            return point + onto - own;
+        }
+
+        private static IEnumerable<Transform> SnapPoints(Piece piece) =>
+            piece.GetComponentsInChildren<Transform>(true).Where(t => t.CompareTag("snappoint") && t.gameObject.activeSelf);
 
         private static void Remove(string name)
         {

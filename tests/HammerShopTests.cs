@@ -8,13 +8,16 @@ namespace Namekeeper.Tests
     public class HammerShopTests
     {
         [Fact]
-        public void BuiltShopGetsItsRoofAndMerchantAndRefusesServiceOnceTheRoofIsRemoved()
+        public void BuiltShopGetsItsRoofAndMerchantRefusesServiceWithoutTheRoofAndServesUnderAHammerBuiltOne()
         {
             var host = new Host();
             host.WriteConfig("[Shop]\n\nOperatingMode = HammerBuildable\nMerchantSpawnDelaySeconds = 3\n");
-            string output = host.Run("give Wood 40;give FineWood 10;give RoundLog 10;give Stone 10;give Coins 100;"
+            string[] parts = host.Run("give Wood 40;give FineWood 10;give RoundLog 10;give Stone 10;give Coins 100;"
                 + "goto 30 30;build piece_workbench;goto 40 30;build SN_NamekeeperShop;inventory;wait 6;"
-                + "goto NamekeeperMerchant;hover;remove SN_NamekeeperRoof;inventory;look 6;wait 3;hover");
+                + "goto NamekeeperMerchant;hover;remove SN_NamekeeperRoof;inventory;look 6;wait 3;hover;"
+                + "build SN_NamekeeperRoof on SN_NamekeeperShop;inventory;wait 3;hover;use;key Escape;wait 1;remove SN_NamekeeperRoof;look 6")
+                .Split("> build SN_NamekeeperRoof on");
+            string output = parts[0], rebuilt = parts[1];
             Assert.Contains("built SN_NamekeeperShop", output);
             Assert.Contains("Merchant arrived at", output);
             int served = output.IndexOf("Personalize item", StringComparison.Ordinal);
@@ -26,6 +29,13 @@ namespace Namekeeper.Tests
             Assert.Equal(2, output.Split("Wood x10:").Length - 1);
             Assert.DoesNotContain("\nWood (", output);
             Assert.DoesNotContain("Error", output);
+
+            // A roof built with the hammer snaps onto the shop's mounts, takes Wood 4, lets her serve again, and gives its Wood back.
+            Assert.Contains("built SN_NamekeeperRoof at (40.0, 34.0) 2.9 m up", rebuilt);
+            Assert.Contains("Wood x6:", rebuilt);
+            Assert.Contains("Personalize item", rebuilt);
+            Assert.Contains("use NamekeeperMerchant: True", rebuilt);
+            Assert.Contains("\nWood (40.0, 34.0): ZNetView, ItemDrop", rebuilt);
         }
 
         [Theory]
