@@ -193,7 +193,7 @@ internal sealed class NativeHud : IDisposable
                 // a shared loop variable.
                 var item = found;
                 var button = MakeButton(_inventoryScroll.content, "", "", () => _owner.Select(item), false);
-                var text = button.GetComponentInChildren<Text>();
+                var text = button.GetComponentInChildren<Text>(true);
                 text.alignment = TextAnchor.MiddleLeft;
                 text.fontSize = 16;
                 Stretch(text.rectTransform, new Vector2(52, 2), new Vector2(-6, -2));
@@ -381,7 +381,7 @@ internal sealed class NativeHud : IDisposable
         // Caption.
         var button = GUIManager.Instance.CreateButton(L.T(en, ru), parent, TopLeft, TopLeft, Vector2.zero, 180f, 34f).GetComponent<Button>();
         button.onClick.AddListener(() => click());
-        var caption = button.GetComponentInChildren<Text>(); caption.fontSize = 16; caption.supportRichText = false;
+        var caption = button.GetComponentInChildren<Text>(true); caption.fontSize = 16; caption.supportRichText = false;
         if (translate) _translations.Add(() => { if (button != null) Caption(button, L.T(en, ru)); });
         return button;
     }
@@ -462,7 +462,7 @@ internal sealed class NativeHud : IDisposable
         input.image.color = reset ? new Color(.65f, .65f, .65f) : Color.white;
     }
 
-    private static void Caption(Button button, string value) => button.GetComponentInChildren<Text>().text = value;
+    private static void Caption(Button button, string value) => button.GetComponentInChildren<Text>(true).text = value;
 
     private static void Stretch(RectTransform rect, Vector2 offsetMin, Vector2 offsetMax)
     {

@@ -252,7 +252,7 @@ namespace SelnoVan.ValheimNamekeeper
             Transform mounted = Part(root, "piece_dvergr_lantern", x, 2.56f, -1.64f,
                 0.6f, 0.6f, 0.6f, 270f, false);
             // Shadowless renderers with the shared warm material.
-            foreach (MeshRenderer renderer in mounted.GetComponentsInChildren<MeshRenderer>())
+            foreach (MeshRenderer renderer in mounted.GetComponentsInChildren<MeshRenderer>(true))
             {
                 renderer.shadowCastingMode = ShadowCastingMode.Off;
                 // The array is edited as a copy and then assigned back, so each material is

@@ -111,6 +111,27 @@ namespace Namekeeper.Tests
         }
 
         [Fact]
+        public void ShopBodyLanternsAreShadowlessAndWarm()
+        {
+            NamekeeperPlugin.Log ??= new BepInEx.Logging.ManualLogSource("WorldShopTests");
+            VanillaWorld.CreatePrefabs();
+            var root = new GameObject("shop body");
+            try
+            {
+                ShopModel.BuildBody(root.transform);
+                Transform[] lanterns = Array.FindAll(root.GetComponentsInChildren<Transform>(true), t => t.name == "Native_piece_dvergr_lantern");
+                Assert.Equal(2, lanterns.Length);
+                foreach (Transform lantern in lanterns)
+                {
+                    MeshRenderer[] renderers = lantern.GetComponentsInChildren<MeshRenderer>(true);
+                    Assert.All(renderers, r => Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.Off, r.shadowCastingMode));
+                    Assert.Contains(renderers, r => r.sharedMaterials[0].name == "NamekeeperWarmNativeLantern");
+                }
+            }
+            finally { UnityEngine.Object.DestroyImmediate(root); }
+        }
+
+        [Fact]
         public void CampFootprintIsARoundAreaAndEachCampIsRememberedOncePerWorld()
         {
             Assert.True(CampFootprint.Contains(3f, 4f, 0f, 0f, 5f));

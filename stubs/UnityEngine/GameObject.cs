@@ -94,13 +94,12 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        // Without includeInactive, objects whose own activeSelf (or an ancestor's up to this one) is off are skipped,
-        // so prefab assets under an inactive container still answer like assets do.
+        // Without includeInactive, objects that are not active in the hierarchy are skipped, as in Unity.
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
-            Collect(_transform, includeInactive, list);
+            if (includeInactive || activeInHierarchy) Collect(_transform, includeInactive, list);
             return list.ToArray();
         }
         private static void Collect<T>(Transform t, bool includeInactive, List<T> list)
