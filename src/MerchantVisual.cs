@@ -267,6 +267,8 @@ namespace SelnoVan.ValheimNamekeeper
             // the 1.05 s lifetime.
             var holder = new GameObject("NamekeeperGoldSparkles") { transform = { position = position } };
             var system = holder.AddComponent<ParticleSystem>();
+            // A new system plays on awake, and a playing one refuses a new duration.
+            system.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
             ParticleSystem.MainModule main = system.main;
             main.loop = false;
             main.duration = 1.15f;

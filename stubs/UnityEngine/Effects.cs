@@ -51,7 +51,12 @@ namespace UnityEngine
             internal MainModule(ParticleSystem s) { _s = s; }
             public bool loop { get { return _s._main.loop; } set { _s._main.loop = value; } }
             public bool playOnAwake { get { return _s._main.playOnAwake; } set { _s._main.playOnAwake = value; } }
-            public float duration { get { return _s._main.duration; } set { _s._main.duration = value; } }
+            // As in Unity, a playing system refuses a new duration with a logged error.
+            public float duration
+            {
+                get { return _s._main.duration; }
+                set { if (_s.isPlaying) Debug.LogError("Setting the duration while system is still playing is not supported."); else _s._main.duration = value; }
+            }
             public MinMaxCurve startLifetime { get { return _s._main.startLifetime; } set { _s._main.startLifetime = value; } }
             public MinMaxCurve startSpeed { get { return _s._main.startSpeed; } set { _s._main.startSpeed = value; } }
             public MinMaxCurve startSize { get { return _s._main.startSize; } set { _s._main.startSize = value; } }
