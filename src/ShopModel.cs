@@ -176,9 +176,9 @@ namespace SelnoVan.ValheimNamekeeper
             // Shield and sword hang flat on the wall without collision.
             try
             {
-                Part(root, "ShieldWood", -1.62f, 1.30f, 1.505f, 1f, 1f, 1f)
+                Part(root, "ShieldWood", -1.62f, 1.30f, 1.505f, 1f, 1f, 1f, 0f, false)
                     .localRotation = Quaternion.Euler(-90f, 0f, 0f);
-                Part(root, "SwordBronze", -0.95f, 1.30f, 1.525f, 1f, 1f, 1f)
+                Part(root, "SwordBronze", -0.95f, 1.30f, 1.525f, 1f, 1f, 1f, 0f, false)
                     .localRotation = Quaternion.Euler(-90f, 0f, 0f);
             }
             catch (Exception e)
