@@ -39,19 +39,19 @@ internal sealed class CampBoar : MonoBehaviour, Hoverable, Interactable
             // character logic of its own; only the Animator is kept and driven from here.
             foreach (var behaviour in visual.GetComponentsInChildren<MonoBehaviour>(true))
                 DestroyImmediate(behaviour);
-            var marker = host.AddComponent<CampBoar>();
-            marker._camp = camp;
-            marker._index = index;
-            marker._animator = visual.GetComponentInChildren<Animator>(true);
+            var boar = host.AddComponent<CampBoar>();
+            boar._camp = camp;
+            boar._index = index;
+            boar._animator = visual.GetComponentInChildren<Animator>(true);
             // Root motion is off so eating animations never move the boar away from its placed
             // spot, and events are off because their receivers were destroyed above.
-            marker._animator.applyRootMotion = false;
-            marker._animator.fireEvents = false;
-            marker._animator.enabled = true;
+            boar._animator.applyRootMotion = false;
+            boar._animator.fireEvents = false;
+            boar._animator.enabled = true;
             // AlwaysAnimate keeps the idle and eating cycle going even when the boar is off
             // screen.
-            marker._animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
-            marker.PrepareVoice(prefab.GetComponent<Tameable>()?.m_petEffect);
+            boar._animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
+            boar.PrepareVoice(prefab.GetComponent<Tameable>()?.m_petEffect);
             // The collider copies the native boar's capsule so hover and interact raycasts hit the
             // same shape as the original creature.
             var donor = prefab.GetComponent<CapsuleCollider>();
@@ -64,11 +64,11 @@ internal sealed class CampBoar : MonoBehaviour, Hoverable, Interactable
             host.SetActive(true);
             // Zeroed only after activation, since the Animator takes parameters once its object is
             // active; this holds the boar in a standing idle.
-            marker._animator.SetFloat("forward_speed", 0f);
-            marker._animator.SetFloat("sideway_speed", 0f);
-            marker._animator.SetFloat("turn_speed", 0f);
-            marker._animator.SetFloat("idle", 0f);
-            return marker;
+            boar._animator.SetFloat("forward_speed", 0f);
+            boar._animator.SetFloat("sideway_speed", 0f);
+            boar._animator.SetFloat("turn_speed", 0f);
+            boar._animator.SetFloat("idle", 0f);
+            return boar;
         }
         catch
         {

@@ -84,12 +84,12 @@ internal static class ItemTooltipDescriptionPatch {
   static void Postfix(object[] __args, ref string __result) {
     if (__args == null || __args.Length == 0 || __args[0] is not ItemDrop.ItemData item ||
         !ItemText.OwnsDescription(item) || string.IsNullOrEmpty(__result)) return;
-    string old = ItemText.GetDescription(item);
-    string next = PersonalizedText.ReplaceDescription(__result, old, new[] { item.m_shared?.m_description,
+    string description = ItemText.GetDescription(item);
+    string next = PersonalizedText.ReplaceDescription(__result, description, new[] { item.m_shared?.m_description,
       L.OriginalDescription(item), PersonalizedText.Read(item.m_customData, "com.selnovan.valheimnexus.itemdescription.v1") });
     // Warns once per session when the description could not be located. Unchanged text that does
     // not start with the description counts as an unknown layout.
-    if (!s_warned && next == __result && !__result.StartsWith(old, System.StringComparison.Ordinal)) {
+    if (!s_warned && next == __result && !__result.StartsWith(description, System.StringComparison.Ordinal)) {
       s_warned = true;
       NamekeeperPlugin.Log?.LogWarning("Namekeeper: unknown tooltip description layout; preserved other-mod text and stats.");
     }

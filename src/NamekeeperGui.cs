@@ -59,7 +59,7 @@ internal sealed class NamekeeperGui : IDisposable
         if (shop == null || Player.m_localPlayer == null) return;
         // The roof check comes before any state is touched, so a refusal leaves a window that is
         // already open as it is.
-        if (!shop.CanServe(out var roof)) { Say(roof); Speak(shop, DialogueCue.NoRoof); return; }
+        if (!shop.CanServe(out var reason)) { Say(reason); Speak(shop, DialogueCue.NoRoof); return; }
         // Reopening goes through a silent close first, so the cursor state saved from the previous
         // opening is restored rather than overwritten.
         if (_open) Close(false);
@@ -120,7 +120,7 @@ internal sealed class NamekeeperGui : IDisposable
         // The 5.5 m closing range is a little wider than the 5 m allowed by Commit, so small
         // movement does not close the window during a purchase.
         if (Vector3.Distance(player.transform.position, _shop.transform.position) > 5.5f) { Speak(_shop, DialogueCue.TooFar); Close(false); return; }
-        if (!_shop.CanServe(out var roof)) { Speak(_shop, DialogueCue.NoRoof); Close(false); return; }
+        if (!_shop.CanServe(out var reason)) { Speak(_shop, DialogueCue.NoRoof); Close(false); return; }
         KeepCursor();
         if (UInput.GetKeyDown(UKeyCode.Escape)) { Close(); return; }
         // The inventory check and HUD refresh run at most four times a second; the distance, roof
@@ -220,18 +220,18 @@ internal sealed class NamekeeperGui : IDisposable
             // inventory and position can change between refreshes.
             if (player == null || shop == null || Vector3.Distance(player.transform.position, shop.transform.position) > 5f)
             { Reject(L.T("Too far from the shop.", "Слишком далеко от лавки."), DialogueCue.TooFar); return; }
-            if (!shop.CanServe(out var roof)) { Reject(roof, DialogueCue.NoRoof); return; }
+            if (!shop.CanServe(out var reason)) { Reject(reason, DialogueCue.NoRoof); return; }
             var inv = player.GetInventory();
             if (!IsEligible(item) || !HasItem(inv, item)) { Reject(L.T("Item is unavailable.", "Предмет недоступен."), DialogueCue.ItemUnavailable); return; }
             string name = NameDraft.Trim(), lore = DescriptionDraft;
             bool rename = ItemText.NameChanges(item, name, ResetName), redescribe = ItemText.DescriptionChanges(item, lore, ResetDescription);
             if (!rename && !redescribe) { Reject(L.T("No changes.", "Нет изменений."), DialogueCue.NoChanges); return; }
-            // An empty name is refused on its own only when renaming without a reset; roof is
+            // An empty name is refused on its own only when renaming without a reset; reason is
             // reused as the validation message and falls back when Validate gives none.
-            if (rename && !ResetName && (name.Length == 0 || !ItemText.Validate(name, NamekeeperPlugin.NameLimit.Value, false, out roof))) { Reject(roof ?? L.T("Name must not be empty.", "Имя не должно быть пустым."), DialogueCue.InvalidText); return; }
+            if (rename && !ResetName && (name.Length == 0 || !ItemText.Validate(name, NamekeeperPlugin.NameLimit.Value, false, out reason))) { Reject(reason ?? L.T("Name must not be empty.", "Имя не должно быть пустым."), DialogueCue.InvalidText); return; }
             // The description is validated untrimmed, with empty text allowed through the true
             // flag.
-            if (redescribe && !ResetDescription && !ItemText.Validate(lore, NamekeeperPlugin.DescriptionLimit.Value, true, out roof)) { Reject(roof, DialogueCue.InvalidText); return; }
+            if (redescribe && !ResetDescription && !ItemText.Validate(lore, NamekeeperPlugin.DescriptionLimit.Value, true, out reason)) { Reject(reason, DialogueCue.InvalidText); return; }
             int cost = (rename ? NamekeeperPlugin.NameFee.Value : 0) + (redescribe ? NamekeeperPlugin.DescriptionFee.Value : 0);
             // The cost is worked out again from the fresh checks instead of TotalCost, so the
             // price charged always matches what is applied.

@@ -264,15 +264,14 @@ namespace SelnoVan.ValheimNamekeeper
             }
 
             // Warm light at the lantern flame, skipped without a graphics device.
-            GameObject cue = new GameObject("WorkshopWarmLight");
-            cue.transform.SetParent(mounted, false);
+            GameObject warmLight = new GameObject("WorkshopWarmLight");
+            warmLight.transform.SetParent(mounted, false);
             // Offset from the lantern origin to where its flame sits.
-            cue.transform.localPosition = new Vector3(-0.952f, -0.536f, 0f);
+            warmLight.transform.localPosition = new Vector3(-0.952f, -0.536f, 0f);
             // Skipped without a graphics device, so no Light is created in that case.
             if (SystemInfo.graphicsDeviceType != UnityEngine.Rendering.GraphicsDeviceType.Null)
             {
-                Light warmCue = cue.AddComponent<Light>();
-                WorkshopLighting.Configure(warmCue);
+                WorkshopLighting.Configure(warmLight.AddComponent<Light>());
             }
         }
 

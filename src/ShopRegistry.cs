@@ -173,10 +173,10 @@ namespace SelnoVan.ValheimNamekeeper
             // are seen and collide.
             foreach (Collider collider in prefab.GetComponents<Collider>())
                 UnityEngine.Object.DestroyImmediate(collider);
-            MeshRenderer marker = prefab.GetComponent<MeshRenderer>();
-            if (marker != null) UnityEngine.Object.DestroyImmediate(marker);
-            MeshFilter marine = prefab.GetComponent<MeshFilter>();
-            if (marine != null) UnityEngine.Object.DestroyImmediate(marine);
+            MeshRenderer renderer = prefab.GetComponent<MeshRenderer>();
+            if (renderer != null) UnityEngine.Object.DestroyImmediate(renderer);
+            MeshFilter filter = prefab.GetComponent<MeshFilter>();
+            if (filter != null) UnityEngine.Object.DestroyImmediate(filter);
 
             Piece piece = prefab.GetComponent<Piece>();
             // The child pieces supply the structural collision; the root has none.
@@ -239,8 +239,8 @@ namespace SelnoVan.ValheimNamekeeper
             // The roof model copy is preview-only; hide it once the workshop is networked.
             if (_view != null && _view.IsValid())
             {
-                Transform staleNativePreview = transform.Find(PreviewName);
-                if (staleNativePreview != null) staleNativePreview.gameObject.SetActive(false);
+                Transform preview = transform.Find(PreviewName);
+                if (preview != null) preview.gameObject.SetActive(false);
                 _previewHidden = true;
             }
         }
@@ -255,8 +255,8 @@ namespace SelnoVan.ValheimNamekeeper
             // Covers a view that was not yet valid during Awake.
             if (!_previewHidden)
             {
-                Transform staleNativePreview = transform.Find(PreviewName);
-                if (staleNativePreview != null) staleNativePreview.gameObject.SetActive(false);
+                Transform preview = transform.Find(PreviewName);
+                if (preview != null) preview.gameObject.SetActive(false);
                 _previewHidden = true;
             }
 
@@ -379,16 +379,16 @@ namespace SelnoVan.ValheimNamekeeper
             int suffix = name.IndexOf("(Clone)", StringComparison.Ordinal);
             if (suffix >= 0) name = name.Substring(0, suffix);
             if (!name.StartsWith(LocationPrefix, StringComparison.Ordinal)) return false;
-            string culture = name.Substring(LocationPrefix.Length);
+            string number = name.Substring(LocationPrefix.Length);
             // Only the suffixes 01, 02 and 03 count; any other suffix under the prefix does not.
-            return culture == "01" || culture == "02" || culture == "03";
+            return number == "01" || number == "02" || number == "03";
         }
 
         internal static bool Contains(Vector3 position)
         {
             if (ContainsActiveCamp(position)) return true;
-            Location sealLocation = Location.GetLocation(position, false);
-            return sealLocation != null && IsLocationName(sealLocation.gameObject.name);
+            Location location = Location.GetLocation(position, false);
+            return location != null && IsLocationName(location.gameObject.name);
         }
 
         internal static bool ContainsActiveCamp(Vector3 position)

@@ -251,16 +251,16 @@ namespace SelnoVan.ValheimNamekeeper
                 // Passing false makes its old world position irrelevant.
                 field.SetParent(shop.transform, false);
                 field.localPosition = Vector3.zero;
-                MeshFilter renderer = field.GetComponent<MeshFilter>();
-                if (renderer != null && renderer.sharedMesh != null)
+                MeshFilter filter = field.GetComponent<MeshFilter>();
+                if (filter != null && filter.sharedMesh != null)
                 {
                     // Scale the dome mesh so its radius matches the 12m exterior radius.
-                    if (renderer.sharedMesh.bounds.extents.x > 0.001f)
+                    if (filter.sharedMesh.bounds.extents.x > 0.001f)
                     {
                         // For example, a mesh extent of 0.5 gives a scale of 24, which is a 12 m
                         // radius. Meshes with a near-zero extent keep their earlier scale, such as
                         // 18 from AddNativeForceField.
-                        field.localScale = Vector3.one * (12f / renderer.sharedMesh.bounds.extents.x);
+                        field.localScale = Vector3.one * (12f / filter.sharedMesh.bounds.extents.x);
                     }
                 }
             }
