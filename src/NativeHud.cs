@@ -187,11 +187,8 @@ internal sealed class NativeHud : IDisposable
             // at the end of the frame and the new rows are placed over the same spots.
             foreach (var row in _rows) { row.Button.gameObject.SetActive(false); UnityEngine.Object.Destroy(row.Button.gameObject); }
             _rows.Clear();
-            foreach (var found in items)
+            foreach (var item in items)
             {
-                // Copied into a local so each row's click handler selects its own item rather than
-                // a shared loop variable.
-                var item = found;
                 var button = MakeButton(_inventoryScroll.content, "", "", () => _owner.Select(item), false);
                 var text = button.GetComponentInChildren<Text>(true);
                 text.alignment = TextAnchor.MiddleLeft;
@@ -202,7 +199,7 @@ internal sealed class NativeHud : IDisposable
                 // The button's original ColorBlock is kept so the highlight can be applied to a
                 // fresh copy on each refresh; without it a row selected once would stay
                 // highlighted after the selection moves.
-                _rows.Add(new Row { Item = found, Button = button, Caption = text, Icon = icon, Colors = button.colors });
+                _rows.Add(new Row { Item = item, Button = button, Caption = text, Icon = icon, Colors = button.colors });
             }
         }
         // Rows are 22 units narrower than the viewport to clear the 12-unit scrollbar track, and

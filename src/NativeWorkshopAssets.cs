@@ -47,14 +47,13 @@ namespace SelnoVan.ValheimNamekeeper
             HashSet<Renderer> selected = new HashSet<Renderer>();
             // Healthy visuals live on and below the template root. A second door leaf
             // can live on the structure root beside that root, so search the prefab.
-            LOD[] lods;
             HashSet<Renderer> allLods = new HashSet<Renderer>();
             HashSet<Renderer> firstLods = new HashSet<Renderer>();
             // Renderers that belong to any LOD level are tracked so only the highest-detail level
             // (index 0) is copied; lower levels would overlap it.
             foreach (LODGroup group in source.GetComponentsInChildren<LODGroup>(true))
             {
-                lods = group.GetLODs();
+                LOD[] lods = group.GetLODs();
                 for (int index = 0; index < lods.Length; index++)
                 {
                     foreach (Renderer renderer in lods[index].renderers)

@@ -270,8 +270,7 @@ namespace SelnoVan.ValheimNamekeeper
         {
             // Inactive children are included. The first transform whose name contains ForceField
             // is returned, and it may be nested.
-            Transform[] transforms = root.GetComponentsInChildren<Transform>(true);
-            foreach (Transform child in transforms)
+            foreach (Transform child in root.GetComponentsInChildren<Transform>(true))
             {
                 if (child.name.IndexOf("ForceField", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
@@ -442,7 +441,7 @@ namespace SelnoVan.ValheimNamekeeper
 
         internal static bool MapMarkersVisible => _revealMapMarkers;
         internal static bool MapRequestPending => _mapRequestPending;
-        internal static bool MapRevealRpcReady => ZNet.instance != null && (ZNet.instance.IsServer() ? true : ZNet.instance.GetServerPeer()?.IsReady() == true);
+        internal static bool MapRevealRpcReady => ZNet.instance != null && (ZNet.instance.IsServer() || ZNet.instance.GetServerPeer()?.IsReady() == true);
 
         private static void EnsureMapRevealRpc()
         {

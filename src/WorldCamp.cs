@@ -461,7 +461,7 @@ internal sealed class LegacyCampBoar : MonoBehaviour
     {
         var view = GetComponent<ZNetView>();
         if (view == null || !view.IsValid() || !view.IsOwner()) return;
-        ZNetScene.instance?.Destroy(base.gameObject);
+        ZNetScene.instance?.Destroy(gameObject);
     }
 }
 
