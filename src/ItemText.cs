@@ -63,7 +63,7 @@ internal static class GroundItemHoverTextPatch {
     // The candidates are the forms the name may already take in the hover text: current, the other
     // mod's stored name, translated original and raw token.
     __result = PersonalizedText.ReplaceHoverName(__result, ItemText.GetName(item), new[] { ItemText.GetName(item),
-      PersonalizedText.Read(item.m_customData, "com.selnovan.valheimnexus.itemname.v1"), L.OriginalName(item), item.m_shared?.m_name });
+      PersonalizedText.Read(item.m_customData, PersonalizedText.NexusNameKey), L.OriginalName(item), item.m_shared?.m_name });
   }
 }
 
@@ -86,7 +86,7 @@ internal static class ItemTooltipDescriptionPatch {
         !ItemText.OwnsDescription(item) || string.IsNullOrEmpty(__result)) return;
     string description = ItemText.GetDescription(item);
     string next = PersonalizedText.ReplaceDescription(__result, description, new[] { item.m_shared?.m_description,
-      L.OriginalDescription(item), PersonalizedText.Read(item.m_customData, "com.selnovan.valheimnexus.itemdescription.v1") });
+      L.OriginalDescription(item), PersonalizedText.Read(item.m_customData, PersonalizedText.NexusDescriptionKey) });
     // Warns once per session when the description could not be located. Unchanged text that does
     // not start with the description counts as an unknown layout.
     if (!s_warned && next == __result && !__result.StartsWith(description, System.StringComparison.Ordinal)) {

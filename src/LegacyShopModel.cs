@@ -100,7 +100,7 @@ internal static class LegacyShopModel {
     Block(root, "CounterUpperRim", new Vector3(0, 1.12f, -1.92f), new Vector3(4.5f, 0.17f, 0.19f), _darkWood, layer);
     Block(root, "CounterBottomShelf", new Vector3(0, 0.33f, -1.1f), new Vector3(3.8f, 0.14f, 0.8f), _wood, layer);
     foreach (float z in new[] { -1.9f, 1.9f })
-      Block(root, "RoofCrossBeam", new Vector3(0, 2.9f, z), new Vector3(4.6f, 0.16f, 0.21f), _darkWood, layer);
+      Block(root, "RoofCrossBeam", new Vector3(0, WorkshopLayout.RoofHeight, z), new Vector3(4.6f, 0.16f, 0.21f), _darkWood, layer);
     Block(root, "SignFace", new Vector3(0, 2.64f, -1.98f), new Vector3(1.85f, 0.44f, 0.15f), _signWood, layer);
     Block(root, "SignTop", new Vector3(0, 2.9f, -1.98f), new Vector3(2.06f, 0.09f, 0.2f), _darkWood, layer);
     foreach (float x in new[] { -0.9f, 0.9f })

@@ -58,8 +58,8 @@ public sealed class NamekeeperPlugin : BaseUnityPlugin
         NameLimit = BindSynced("Text", "MaxNameLength", 40, "Maximum name length.", new AcceptableValueRange<int>(1, 256));
         DescriptionLimit = BindSynced("Text", "MaxDescriptionLength", 250, "Maximum description length.", new AcceptableValueRange<int>(1, 2000));
         NeedRoof = BindSynced("Shop", "RequireRoof", true, "Disable service without a roof above merchant.");
-        OperatingMode = BindSynced("Shop", "OperatingMode", "WorldLocations", "WorldLocations (default): three hidden Meadows shops in newly generated worlds. HammerBuildable: use the current hammer-built shop. Restart required.",
-            new AcceptableValueList<string>("WorldLocations", "HammerBuildable"));
+        OperatingMode = BindSynced("Shop", "OperatingMode", ShopWorldLocations.WorldMode, "WorldLocations (default): three hidden Meadows shops in newly generated worlds. HammerBuildable: use the current hammer-built shop. Restart required.",
+            new AcceptableValueList<string>(ShopWorldLocations.WorldMode, ShopWorldLocations.BuildableMode));
         VisualEffects = Config.Bind("Visual","SuccessEffects",true,"Show gold particles after successful edit.");
         Language = Config.Bind("UI","Language","Auto",new ConfigDescription("Auto follows each client's game language (Russian or English). English and Russian can be selected as local overrides.",new AcceptableValueList<string>("Auto","English","Russian")));
         var languageMigration = Config.Bind("Internal", "GameLanguageDefault_044", false, "Internal migration marker for per-client game-language selection.");
@@ -107,7 +107,7 @@ public sealed class NamekeeperPlugin : BaseUnityPlugin
         localization.AddTranslation("English",snapNames);
         localization.AddTranslation("Russian",snapNamesRu);
         PrefabManager.OnVanillaPrefabsAvailable += ShopRegistry.Register;
-        Logger.LogInfo("SelnoVan Valheim Namekeeper 0.4.8 initialized (headless=" + _headless + ")");
+        Logger.LogInfo(Name + " " + Version + " initialized (headless=" + _headless + ")");
     }
 
     private ConfigEntry<T> BindSynced<T>(string section, string key, T defaultValue, string description, AcceptableValueBase acceptableValues = null)

@@ -110,7 +110,7 @@ namespace SelnoVan.ValheimNamekeeper
             // Front and rear top beams sit at 2.90 m, matching the 2.9 m height where the roof is
             // placed on the body.
             foreach (float z in new[] { -1.9f, 1.9f })
-                Beam(root, new Vector3(0f, 2.90f, z), new Vector3(4.6f, 0.16f, 0.21f), false, false);
+                Beam(root, new Vector3(0f, WorkshopLayout.RoofHeight, z), new Vector3(4.6f, 0.16f, 0.21f), false, false);
             foreach (float x in new[] { -2.22f, 2.22f })
                 Beam(root, new Vector3(x, 1.98f, 0f), new Vector3(0.22f, 0.19f, 3.6f), false, false);
 

@@ -48,7 +48,7 @@ namespace SelnoVan.ValheimNamekeeper
                 roofPreview.transform.SetParent(prefab.transform, false);
                 // The preview roof sits at 2.9 m, the same offset ShopRoofAssembly uses when it
                 // creates the real roof.
-                roofPreview.transform.localPosition = Vector3.up * 2.9f;
+                roofPreview.transform.localPosition = Vector3.up * WorkshopLayout.RoofHeight;
                 ShopModel.BuildRoof(roofPreview.transform);
                 AddAnchors(prefab.transform, WorkshopLayout.BodyAnchors());
                 prefab.AddComponent<ShopRoofAssembly>();
@@ -145,7 +145,7 @@ namespace SelnoVan.ValheimNamekeeper
         private static void SetRoofRequirements(PieceConfig config)
         {
             config.Requirements = Array.Empty<RequirementConfig>();
-            config.AddRequirement(new RequirementConfig("Wood", 4, 0, true));
+            config.AddRequirement(new RequirementConfig("Wood", WorkshopLayout.RoofWood, 0, true));
         }
 
         private static void RegisterPiece(CustomPiece custom, PieceConfig config, bool roof)
@@ -283,7 +283,7 @@ namespace SelnoVan.ValheimNamekeeper
                     // The roof is placed 2.9 m above the workshop with the same rotation, matching
                     // the preview.
                     created = UnityEngine.Object.Instantiate(roofPrefab,
-                        transform.TransformPoint(Vector3.up * 2.9f),
+                        transform.TransformPoint(Vector3.up * WorkshopLayout.RoofHeight),
                         transform.rotation);
                     ZNetView roof = created.GetComponent<ZNetView>();
                     if (roof == null || !roof.IsValid()) throw new InvalidOperationException("Roof has no persistent ZDO");

@@ -37,9 +37,9 @@ namespace SelnoVan.ValheimNamekeeper
         private const string MapRequestRpc = "SN_Namekeeper_MapRequest_045";
         private const string MapReplyRpc = "SN_Namekeeper_MapReply_045";
         private static readonly HashSet<ZRpc> RegisteredConnections = new HashSet<ZRpc>();
-        private static readonly Minimap.PinData[] MapPins = new Minimap.PinData[3];
-        private static readonly Vector3[] ServerMapPositions = new Vector3[3];
-        private static readonly bool[] HasServerMapPosition = new bool[3];
+        private static readonly Minimap.PinData[] MapPins = new Minimap.PinData[LocationNames.Length];
+        private static readonly Vector3[] ServerMapPositions = new Vector3[LocationNames.Length];
+        private static readonly bool[] HasServerMapPosition = new bool[LocationNames.Length];
         private static ZNet _networkSession;
         private static ZRpc _pendingConnection;
         private static int _requestId;
