@@ -86,9 +86,9 @@ namespace SelnoVan.ValheimNamekeeper
                 GameObject forceFieldPrefab = PrefabManager.Instance.GetPrefab("ForceField");
                 WorldCamp.LoadNativeCampSources();
                 // The tame boar clone is registered before the locations are built.
-                GameObject peacefulBoarPrefab = PrefabManager.Instance.CreateClonedPrefab("NamekeeperTameBoar", boarPrefab);
-                peacefulBoarPrefab.AddComponent<LegacyCampBoar>();
-                PrefabManager.Instance.AddPrefab(new CustomPrefab(peacefulBoarPrefab, false));
+                GameObject legacyBoarPrefab = PrefabManager.Instance.CreateClonedPrefab("NamekeeperTameBoar", boarPrefab);
+                legacyBoarPrefab.AddComponent<LegacyCampBoar>();
+                PrefabManager.Instance.AddPrefab(new CustomPrefab(legacyBoarPrefab, false));
 
                 int registered = 0;
                 for (int index = 0; index < LocationNames.Length; index++)
